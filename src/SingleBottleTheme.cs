@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>
+/// Tints the scan button, details header and wave in the latest unlocked bottle's colour, now and
+/// on every theme change.
+/// </summary>
+public class SingleBottleTheme : MonoBehaviour {
+
+    [SerializeField]
+    private GameObject scanBottleBottomButton;
+    [SerializeField]
+    private GameObject playlistDetailTopView;
+    [SerializeField]
+    private GameObject playlistWave;
+
+    // Use this for initialization
+    void Start () {
+        // Subscribed without unsubscribing; a destroyed instance stays in the event's list.
+        CLVuforiaManager.Instance.onBottleThemeChanged += OnBottleThemeChanged;
+
+        // Applies the current colour now, since the event fires only on later changes.
+        OnBottleThemeChanged();
+	}
+
+    void OnBottleThemeChanged()
+    {
+        Color32 tempBottleColor = CLVuforiaManager.Instance.latestUnlockedBottleThemeColor();
+        scanBottleBottomButton.GetComponent<CanvasRenderer>().SetColor(tempBottleColor);
+        playlistDetailTopView.GetComponent<CanvasRenderer>().SetColor(tempBottleColor);
+        playlistWave.GetComponent<CanvasRenderer>().SetColor(tempBottleColor);
+    }
+}

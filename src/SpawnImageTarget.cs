@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour when attached.
+/// </summary>
+public class SpawnImageTarget : MonoBehaviour {
+}
