@@ -1,4 +1,5 @@
 using UnityEngine;
+using System;
 
 /// <summary>
 /// Reads a 7-column by 5-row grid. Row 0 is the base row and column 3 is the check column; the

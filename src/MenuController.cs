@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using SA.Common.Pattern;
 using System;
 using System.Runtime.InteropServices;
 

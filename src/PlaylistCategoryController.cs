@@ -695,7 +695,7 @@ public class PlaylistCategoryController : MonoBehaviour
         else
         {
             menuCont.scanSBCont.ResetScanMenuNoMusic();
-            menuCont.ChangeStateAnimatedWipe((int)MenuState.SCANBACK);
+            menuCont.ChangeStateAnimatedWipe((int)MenuController.MenuStates.TargetScreen);
             menuCont.scanSBCont.Animate();
         }
     }
@@ -739,7 +739,7 @@ public class PlaylistCategoryController : MonoBehaviour
         menuCont.playlistDetailsCont.SetTrackDetails();
 
 
-        menuCont.ChangeStateAnimatedWipe((int)MenuState.PLAYLIST);
+        menuCont.ChangeStateAnimatedWipe((int)MenuController.MenuStates.PlaylistDetails);
         menuCont.scanSBCont.SetAnchoredUIBasedOnUserClickedPlaylist();
         SpotifyManager.Instance.StartCoroutine("playTrack", 0);
     }

@@ -145,8 +145,7 @@ public class PlaylistDetailsController : MonoBehaviour
                 spotifyPlaylist = gObject.GetComponent<SpotifyPlaylist>();
         }
 
-        // Song rows are only ever added, never removed; a shorter playlist leaves extra rows that
-        // are not reactivated or relabelled.
+        // Song rows are only ever added, never removed; rows past a shorter playlist are hidden.
         if (spotifyPlaylist.trackList.Count > listOfSongs.Count)
         {
             int songsToAdd = spotifyPlaylist.trackList.Count - listOfSongs.Count;
@@ -163,6 +162,8 @@ public class PlaylistDetailsController : MonoBehaviour
 
             }
         }
+        for (int i = spotifyPlaylist.trackList.Count; i < listOfSongs.Count; i++)
+            listOfSongs[i].gameObject.SetActive(false);
         // Keeps the shared play icon drawn above the rows just created.
         playIcon.SetAsLastSibling(); 
         // Content height covers all tracks, e.g. 12 tracks at 225 gives 2700, which drives the
@@ -186,8 +187,6 @@ public class PlaylistDetailsController : MonoBehaviour
     private void UpdateSongListInfo()   // set all song names based on playlist songslist
     {
         LeanTween.cancel(songAdjustTransform.gameObject); 
-        // Listeners are added, never removed, so each call stacks another full set on reused rows
-        // and one tap then fires them repeatedly.
         for (int i = 0; i < spotifyPlaylist.trackList.Count; i++)
         {
             // Copy of the loop variable so each delegate captures its own row index rather than
@@ -196,6 +195,8 @@ public class PlaylistDetailsController : MonoBehaviour
             listOfSongs[i].gameObject.SetActive(true);
             listOfSongs[i].anchoredPosition = new Vector2(0f, -songButtonHeight * i);
             Button tempButton = listOfSongs[i].GetComponent<Button>();
+            // Rows are reused, so the previous layout's listeners go first.
+            tempButton.onClick.RemoveAllListeners();
             tempButton.onClick.AddListener(delegate { spotifyPlaylist.playTrack(_index); }); 
             tempButton.onClick.AddListener(delegate { SetTrackText(_index); });
             tempButton.onClick.AddListener(delegate { SetPauseButtonActive(); });

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using PlaylistsDataHolder;
+using static PlaylistsDataHolder;
 
 public class RotateBottle : MonoBehaviour
 {

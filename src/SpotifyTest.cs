@@ -49,12 +49,9 @@ public class SpotifyTest : MonoBehaviour {
 	}
 	
 	public void loadSelectedPlaylist() {
-		int playlistID;
-		// The caption holds a playlist name, so this parse only succeeds when the name is numeric.
-		if (int.TryParse (playlistDropdown.captionText.text, out playlistID)) {
-			StartCoroutine(SpotifyManager.Instance.activatePlaylist (playlistID));		
-		} else {
-		}
+		// The options were filled in the order of getAllPlaylistIDs, so the chosen index names the ID.
+		int playlistID = PlaylistsDataHolder.instance.getAllPlaylistIDs () [playlistDropdown.value];
+		StartCoroutine(SpotifyManager.Instance.activatePlaylist (playlistID));
 	}
 	
 	public void unloadSelectedPlaylist() {

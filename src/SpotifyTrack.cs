@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using SimpleJSON;
-using YoutubeExtractor;
 using Firebase.Analytics;
 
 public class SpotifyTrack : MonoBehaviour

@@ -104,7 +104,7 @@ namespace Vuforia
             }
 
             // Loss never resets detected, so a cup that reappears is not reported again until
-            // Redetect. With useMinimumTrackingTime set, this path never reports.
+            // Redetect. With useMinimumTrackingTime set, FixedUpdate reports instead.
             if (!detected &&  !useMinimumTrackingTime)
             {
                 onObjectTracked(mTrackableBehaviour.TrackableName);
@@ -146,6 +146,12 @@ namespace Vuforia
             if (counting)
             {
                 count += Time.deltaTime;
+                // Reported once the target has stayed tracked for trackingCountMin seconds.
+                if (useMinimumTrackingTime && !detected && count >= trackingCountMin)
+                {
+                    onObjectTracked(mTrackableBehaviour.TrackableName);
+                    detected = true;
+                }
             }
         }
     }
