@@ -43,7 +43,6 @@ public class TapPlayButton : MonoBehaviour
                 }
                 // If the tapped button was Play
                 if (hit.collider.gameObject.name == "PlayPlane") {
-                    SpotifyManager.Instance.getCurrentPlaylist().isPaused = false;
                     // Only the first Play tap starts playback from the cached playlist's current
                     // position. Later taps only unpause.
                     if (initialPlay) {

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
@@ -67,7 +68,7 @@ public static class Program
                 Frame();
                 break;
             case "pose":
-                GameObject go = GameObject.Find(w[1]) ?? throw new ArgumentException("no object " + w[1]);
+                GameObject go = Find(w[1]) ?? throw new ArgumentException("no object " + w[1]);
                 go.transform.position = new Vector3(F(2), F(3), F(4));
                 go.transform.localRotation = Quaternion.Euler(0, F(5), 0);
                 Frame();
@@ -95,7 +96,7 @@ public static class Program
     /// <summary>Clicks the button of the active object at PATH, unless a canvas group above it blocks raycasts.</summary>
     static void Click(string path)
     {
-        GameObject go = GameObject.Find(path);
+        GameObject go = Find(path);
         Button button = go?.GetComponent<Button>();
         if (button == null) { Console.WriteLine("host: no active button " + path); return; }
         for (Transform t = go.transform; t != null; t = t.parent)
@@ -103,12 +104,36 @@ public static class Program
         button.onClick.Invoke();
     }
 
+    /// <summary>The active object at PATH: names from a root joined by '/', or a lone name; a name
+    /// may end in [N] to take the Nth active object of that name among its siblings.</summary>
+    static GameObject Find(string path)
+    {
+        IEnumerable<Transform> level = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null || !path.Contains('/'));
+        Transform found = null;
+        foreach (string part in path.Split('/'))
+        {
+            int index = 0;
+            string name = part;
+            if (part.EndsWith("]") && part.LastIndexOf('[') is int open && open > 0)
+            {
+                index = int.Parse(part.Substring(open + 1, part.Length - open - 2));
+                name = part.Substring(0, open);
+            }
+            found = level.Where(t => t.name == name && t.gameObject.activeInHierarchy).Skip(index).FirstOrDefault();
+            if (found == null) return null;
+            level = found.Cast<Transform>();
+        }
+        return found.gameObject;
+    }
+
     static void Dump(string path)
     {
         var roots = path == null
             ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToArray()
-            : new[] { GameObject.Find(path)?.transform };
-        foreach (Transform t in roots) if (t != null) Dump(t, path ?? t.name);
+            : new[] { Find(path)?.transform };
+        foreach (Transform t in roots)
+            if (t != null) Dump(t, path ?? t.name);
+            else Console.WriteLine("dump: " + path + " is not active");
     }
 
     static void Dump(Transform t, string path)

@@ -172,7 +172,9 @@ public static class Scene
         details.sprites = new[] { Sprite("Wave1"), Sprite("Wave2"), Sprite("Wave3") };
         GameObject songPrefab = UI("SongRow", prefabs.transform, 1080, 225);
         songPrefab.AddComponent<Button>();
-        UI("PlayingIcon", songPrefab.transform, 60, 60).AddComponent<Image>();
+        GameObject playingIcon = UI("PlayingIcon", songPrefab.transform, 60, 60);
+        playingIcon.AddComponent<Image>();
+        playingIcon.SetActive(false);
         GameObject names2 = UI("Names", songPrefab.transform, 700, 200);
         Label("Title", names2.transform, "");
         Label("Artist", names2.transform, "");
