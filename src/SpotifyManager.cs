@@ -214,6 +214,8 @@ public class SpotifyManager : MonoBehaviour
 	public IEnumerator deactivatePlaylist(bool forced) {
 		if (mapBuilt) {
 			if (playlistActive || forced) {
+				// Reports the listening time under this playlist's name while it can still be read.
+				updatePlaylistTimeOn (false);
 				stopTrack ();
 
 				SpotifyPlaylist playListToRemove = null;

@@ -7,6 +7,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Vuforia;
+using Image = UnityEngine.UI.Image;
 
 /// <summary>
 /// The start: builds the scene, then runs frames paced in real time and reads the host's commands,
@@ -139,7 +140,12 @@ public static class Program
     static void Dump(Transform t, string path)
     {
         Text text = t.GetComponent<Text>();
-        Console.WriteLine("dump: " + path + (text != null ? " \"" + text.text + "\"" : ""));
+        Image image = t.GetComponent<Image>();
+        CanvasRenderer tint = t.GetComponent<CanvasRenderer>();
+        Console.WriteLine("dump: " + path + (text != null ? " \"" + text.text + "\"" : "")
+            + (image != null && image.fillAmount < 1 ? $" fill={image.fillAmount:F2}" : "")
+            + (image?.sprite != null ? " sprite=" + image.sprite.name : "")
+            + (tint != null ? " color=" + (Color32)tint.GetColor() : ""));
         foreach (Transform child in t)
             if (child.gameObject.activeSelf) Dump(child, path + "/" + child.name);
     }

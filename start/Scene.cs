@@ -96,6 +96,7 @@ public static class Scene
             if (french) categories.SetFrench(); else categories.SetEnglish();
         });
         Listen(Button("InstructionsButton", landing.transform), () => menu.ChangeStateAnimatedWipe((int)MenuController.MenuStates.Instructions));
+        Listen(Button("GetSpotifyButton", landing.transform), () => menu.CheckSpotifyAndroid("https://open.spotify.com/"));
         Listen(Button("WatchButton", landing.transform), () => menu.ChangeStateAnimatedWipe((int)MenuController.MenuStates.WatchThis));
         UI("Video", watch.transform, 1080, 600).AddComponent<MediaPlayerCtrl>();
         foreach (int i in new[] { 1, 2, 3, 4, 5, 6 }) Listen(Button("BackButton", menu.menuScreens[i].transform), menu.ChangeToPrevStateAnimatedWipe);

@@ -27,9 +27,8 @@ static class MarkImage
         return !inCell || r == 0 || r <= columns[c];
     }
 
-    public static string Write(int id, string path = null) => Write(Columns(id), path);
-
-    public static string Write(int[] columns, string path = null)
+    /// <summary>Writes the frame to a new file; an inverted mark (as diet bottles print it) swaps light and dark.</summary>
+    public static string Write(int[] columns, bool inverted = false, string path = null)
     {
         double f = 960 / Math.Tan(Math.PI / 6);
         double xmin = 540 - 0.2 * f, xmax = 540 + 0.2 * f, ymin = 960 - 0.09 * f, ymax = 960 + 0.09 * f;
@@ -42,7 +41,7 @@ static class MarkImage
                 double x = (Height - row - 60) * 3.0 - 1.5, y = (Width - col) * 3.0 - 1.5;
                 double mx = (x - left) / markWidth, my = (y - bottom) / markHeight;
                 bool inside = mx >= 0 && mx < 1 && my >= 0 && my < 1;
-                pixels[row * Width + col] = (byte)(inside && White(columns, mx, my) ? 230 : 20);
+                pixels[row * Width + col] = (byte)(inside && White(columns, mx, my) != inverted ? 230 : 20);
             }
         path ??= Path.Combine(Directory.CreateTempSubdirectory("mark-").FullName, "mark.png");
         using var stream = File.Create(path);
