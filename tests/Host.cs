@@ -12,6 +12,8 @@ static class Host
     static readonly List<string> webLog = new();
     static readonly WebStandIn web = new(WebStandIn.FreePort()) { Log = line => { lock (webLog) webLog.Add(line); } };
 
+    public static string WebBase => "http://127.0.0.1:" + web.Port;
+
     public static string NewDataDir() => Directory.CreateTempSubdirectory("app-data-").FullName;
 
     public static string Run(string commands, string dataDir = null, string args = "", params (string, string)[] env)
@@ -21,7 +23,7 @@ static class Host
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };
-        info.Environment["WEB_STANDIN"] = "http://127.0.0.1:" + web.Port;
+        info.Environment["WEB_STANDIN"] = WebBase;
         info.Environment["APP_DATA_DIR"] = dataDir ?? NewDataDir();
         foreach (var (key, value) in env) info.Environment[key] = value;
         using var process = Process.Start(info);

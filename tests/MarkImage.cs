@@ -41,7 +41,7 @@ static class MarkImage
                 double x = (Height - row - 60) * 3.0 - 1.5, y = (Width - col) * 3.0 - 1.5;
                 double mx = (x - left) / markWidth, my = (y - bottom) / markHeight;
                 bool inside = mx >= 0 && mx < 1 && my >= 0 && my < 1;
-                pixels[row * Width + col] = (byte)(inside && White(columns, mx, my) != inverted ? 230 : 20);
+                pixels[row * Width + col] = (byte)((inside && White(columns, mx, my)) != inverted ? 230 : 20);
             }
         path ??= Path.Combine(Directory.CreateTempSubdirectory("mark-").FullName, "mark.png");
         using var stream = File.Create(path);
