@@ -12,11 +12,12 @@ public class JobTests
     [Fact]
     public void StartShowsTheLandingPageAndRefreshesArtistsOnline()
     {
-        string output = Host.Run($"wait 1.5\ndump Scene/Canvas/LandingPage\nclick PlaylistsButton\nwait 1.5\nclick {Categories}/Sun's Out Category\nwait 1\ndump {Categories}/Playlists - EN/Sun's Out Playlists\n");
+        string output = Host.Run($"wait 1.5\ndump Scene/Canvas/LandingPage\nclick PlaylistsButton\nwait 1.5\nclick {Categories}/Sun's Out Category\nwait 1\ndump {Categories}\n");
         Assert.Contains("dump: Scene/Canvas/LandingPage/ScanButton", output);
         Assert.Contains("web: GET /www.playlists.example/data/Playlists_Data.csv -> 200", output);
         Assert.Contains("Sun's Out Playlists/Summer Hits/Artists \"Sunny & The Waves,DJ Noon\"", output);
         Assert.Contains("Sun's Out Playlists/Vanilla Chill/Artists \"\"", output);
+        Assert.DoesNotContain("Recently Unlocked Category", output);
     }
 
     [Fact]
@@ -189,8 +190,9 @@ public class JobTests
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) + "lost Bottle_Classic\npause\nwait 4\nresume\nwait 1\nclick Scene/Canvas/SingleBottle/BackButton\nwait 1.2\nquit\n");
         int Seconds(string prefix) => int.Parse(Host.Lines(output, prefix).Single().Substring(prefix.Length));
-        Assert.InRange(Seconds("firebase: event Current_Screen Screen_Name=SingleBottle value="), 1, 3);
-        Assert.InRange(Seconds("firebase: event Time_Spent_on_Playlist Playlist_Name=Summer Hits value="), 1, 3);
+        // About 4 s on the screen and the playlist, with the 4 s in the background left out.
+        Assert.InRange(Seconds("firebase: event Current_Screen Screen_Name=SingleBottle value="), 2, 5);
+        Assert.InRange(Seconds("firebase: event Time_Spent_on_Playlist Playlist_Name=Summer Hits value="), 2, 5);
         Assert.Contains("firebase: event Current_Screen Screen_Name=TargetScreen value=", output);
     }
 
@@ -208,5 +210,14 @@ public class JobTests
         Assert.Contains("dump: Scene/SpotifyTest/Playlist \"Summer Hits\"", output);
         Assert.Contains("firebase: event Time_Spent_on_Playlist Playlist_Name=Summer Hits", output);
         Assert.Equal(2, Host.Lines(output, "web: GET /open.spotify.com/playlist/summerhits -> 200").Length);
+    }
+
+    [Fact]
+    public void TheThemeTakesTheColourOfTheLatestUnlockedBottle()
+    {
+        const string button = "dump Scene/Canvas/TargetScreen/BottomButton\n";
+        string output = Host.Run($"wait 1\nclick ScanButton\nwait 1.2\n{button}camera {MarkImage.Write(MarkImage.Columns(6783))}\nfound Bottle_Sprite\nwait 3\nlost Bottle_Sprite\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1.2\n{button}");
+        Assert.Equal(new[] { "dump: Scene/Canvas/TargetScreen/BottomButton color=RGBA(228, 30, 43, 255)", "dump: Scene/Canvas/TargetScreen/BottomButton color=RGBA(23, 160, 83, 255)" },
+            Host.Lines(output, "dump: Scene/Canvas/TargetScreen/BottomButton"));
     }
 }

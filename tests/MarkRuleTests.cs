@@ -8,7 +8,7 @@ using Type = PlaylistsDataHolder.eBottleType;
 public class MarkRuleTests
 {
     /// <summary>A binarized scan area holding the mark, with a dark margin, as CameraAccess cuts it.</summary>
-    static byte[,] Area(int[] columns, Func<double, double, bool?> paint = null, int width = 300)
+    internal static byte[,] Area(int[] columns, Func<double, double, bool?> paint = null, int width = 300)
     {
         int height = width / 2;
         double markWidth = 0.98 * width, markHeight = 0.3705263 * markWidth, left = 0.01 * width, bottom = (height - markHeight) / 2;
@@ -24,7 +24,7 @@ public class MarkRuleTests
     }
 
     /// <summary>The ID the interpreter reports, or null when no axes were found.</summary>
-    static int? Read(byte[,] area, Type type = Type.redCokeEN)
+    internal static int? Read(byte[,] area, Type type = Type.redCokeEN)
     {
         int? id = null;
         var holder = new JamMarkDataHolder();
