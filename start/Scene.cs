@@ -80,8 +80,6 @@ public static class Scene
 
         GameObject popup = UI("Popup", canvas.transform, 1080, 1920);
         GameObject popupBackground = UI("PopupBackground", popup.transform, 900, 300, 0, 350);
-        Label("Notice", popupBackground.transform, "Scan the cup to unlock its playlist");
-        Listen(Button("OkButton", popupBackground.transform), () => menu.ActivatePopUpNotice(false));
 
         // Landing page
         GameObject sideOut = UI("SideOutMenu", landing.transform, 200, 200, -440, 860);
@@ -121,10 +119,6 @@ public static class Scene
         categories.englishList = list.transform.Find("EnglishList").gameObject;
         categories.frenchList = list.transform.Find("FrenchList").gameObject;
         categories.loadingLayer = UI("Loading", list.transform, 1080, 1920);
-        categories.defaultEnglishPlaylistsElement = UI("DefaultEnglishPlaylists", list.transform, 1000, 100);
-        categories.defaultFrenchPlaylistsElement = UI("DefaultFrenchPlaylists", list.transform, 1000, 100);
-        categories.defaultEnglishPlaylistsElement.SetActive(false);
-        categories.defaultFrenchPlaylistsElement.SetActive(false);
         Set(categories, "arrowSprites", new[] { Sprite("ArrowOpen"), Sprite("ArrowClosed") });
         categories.defaultUnlockedSprite = Sprite("BadgeUnlocked");
         categories.defaultLockedSprite = Sprite("BadgeLocked");
@@ -152,7 +146,6 @@ public static class Scene
         Set(details, "topViewBG", Graphic<Image>("Header", detailsScreen.transform));
         Set(details, "waveAnimation", Graphic<Image>("Wave", detailsScreen.transform));
         details.playlistText = Label("PlaylistTitle", detailsScreen.transform, "");
-        details.artistText = Label("ArtistText", detailsScreen.transform, "");
         details.songText = Label("SongText", detailsScreen.transform, "");
         details.spriteFontHolder = Label("SpriteFontHolder", detailsScreen.transform, "");
         details.spriteFontHolder.font = new Font("SpriteFont");
@@ -276,6 +269,7 @@ public static class Scene
         Bottle("Bottle_Cherry", PlaylistsDataHolder.eBottleType.cherryCoke);
         Bottle("Bottle_Vanilla", PlaylistsDataHolder.eBottleType.vanillaCoke);
         Bottle("Cup_Landmark", PlaylistsDataHolder.eBottleType.landmarkCup);
+        Bottle("Box_Mac", PlaylistsDataHolder.eBottleType.macBox);
         GameObject brand = Node("BrandAugmentation", classic.transform);
         foreach (string side in new[] { "AlbumArtPanelLeft", "AlbumArtPanelRight" })
             Node(side, brand.transform).AddComponent<MeshRenderer>().sharedMaterial = new Material(side);
@@ -337,7 +331,6 @@ public static class Scene
         test.position = Label("Position", screen.transform, "");
         test.playlist = Label("Playlist", screen.transform, "");
         test.songTitle = Label("SongTitle", screen.transform, "");
-        test.currentSource = screen.AddComponent<AudioSource>();
         test.playlistDropdown = UI("PlaylistDropdown", screen.transform, 600, 100).AddComponent<Dropdown>();
         test.playlistDropdown.captionText = Label("Caption", test.playlistDropdown.transform, "");
         Listen(Button("Load", screen.transform), test.loadSelectedPlaylist);

@@ -16,10 +16,12 @@ public class ScanRuleTests
     }
 
     [Fact]
-    public void CherryAndVanillaTargetsPostTheirFixedIDs()
+    public void CherryAndVanillaTargetsPostTheirFixedIDsAndShowTheirFrenchTitles()
     {
-        string output = Host.Run("wait 1\nclick ScanButton\nwait 1.2\nfound Bottle_Cherry\nwait 1.5\nlost Bottle_Cherry\n" + ScanViaMenu + "found Bottle_Vanilla\nwait 1.5\n");
+        string output = Host.Run("wait 1\nclick ScanButton\nwait 1.2\nfound Bottle_Cherry\nwait 1.5\ntap 540 1653\nwait 1.5\nclick Scene/Canvas/PlaylistDetails/SongList/Songs/SongRow(Clone)[0]\n" +
+            "wait 0.3\ndump Scene/Canvas/PlaylistDetails/PlaylistTitle\nlost Bottle_Cherry\n" + ScanViaMenu + "found Bottle_Vanilla\nwait 1.5\n", null, "", ("PHONE_LANGUAGE", "French"));
         Assert.Contains("label=Playlist = Cherry Beats 444444", output);
+        Assert.Contains("dump: Scene/Canvas/PlaylistDetails/PlaylistTitle \"Cerise\"", output);
         Assert.Contains("label=Playlist = Vanilla Chill 555555", output);
     }
 
