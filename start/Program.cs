@@ -43,8 +43,8 @@ public static class Program
         switch (w[0])
         {
             case "wait":
-                double end = clock.Elapsed.TotalSeconds + F(1);
-                while (clock.Elapsed.TotalSeconds < end) Frame();
+                // S seconds of frames, each paced in real time, so game time moves by S even on a slow machine.
+                for (int frames = (int)Math.Round(F(1) / FrameTime); frames > 0; frames--) Frame();
                 break;
             case "click": Click(string.Join(" ", w.Skip(1))); Frame(); break;
             case "tap":

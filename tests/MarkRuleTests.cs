@@ -70,7 +70,7 @@ public class MarkRuleTests
         // Column 4 reads 0 whatever its row 3 cell holds, so only the mixed check can reject it.
         int[] columns = { 1, 2, 3, 0, 0, 4, 0 };
         columns[3] = (columns.Sum() - columns[3]) % 5;
-        double left = 4 * 0.145865 + 0.0624, top = 3 * 0.20625 + 0.0875;
+        double left = 4 * 0.145865 + 0.0624;
         var area = Area(columns, (x, y) => x >= 4 * 0.145865 && x < 4 * 0.145865 + 0.1248 && y >= 3 * 0.20625 && y < 3 * 0.20625 + 0.175 ? x >= left : MarkImage.White(columns, x, y), 2000);
         int expected = ((((1 * 5 + 2) * 5 + 3) * 5 + 0) * 5 + 4) * 5 + 0;
         Assert.Equal(expected, Read(Area(columns)));

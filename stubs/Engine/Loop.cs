@@ -231,7 +231,7 @@ namespace UnityEngine
             for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     object v = f.GetValue(c);
                     if (v is UnityEngine.Events.UnityEventBase) f.SetValue(c, Activator.CreateInstance(v.GetType()));
                     else if (v != null && map.TryGetValue(v, out object mapped)) f.SetValue(c, mapped);
