@@ -79,7 +79,7 @@ public class JobTests
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
             "tap 401 267\nwait 0.5\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
             "tap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
-            "swipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1\n");
+            "lost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1\n");
         string[] audio = Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray();
         Assert.Equal(new[] {
             "audio: play summerhits1", "audio: stop summerhits1", "audio: play summerhits4", "audio: stop summerhits4", "audio: play summerhits1",

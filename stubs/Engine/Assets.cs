@@ -16,8 +16,7 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public byte[] bytes { get; }
-        public TextAsset(byte[] data) { bytes = data; text = Encoding.UTF8.GetString(data); }
+        public TextAsset(byte[] data) { text = Encoding.UTF8.GetString(data); }
     }
 
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
@@ -85,9 +84,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture ?? throw new ArgumentNullException(nameof(texture)), rect = rect, name = texture.name };
+            new Sprite { texture = texture ?? throw new ArgumentNullException(nameof(texture)), name = texture.name };
     }
 
     public static class Resources
@@ -122,8 +120,6 @@ namespace UnityEngine
         static Dictionary<string, string> Values => values ??= File.Exists(FilePath)
             ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
         static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
-        /// <summary>Forgets what was read, so the next use reads the file again (a restart).</summary>
-        public static void Reload() => values = null;
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
@@ -161,7 +157,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool loop;
         bool playing, paused;
         public float time { get; set; }
         public bool isPlaying => playing && !paused;
@@ -179,7 +174,6 @@ namespace UnityEngine
             if (!isPlaying) return;
             time += dt;
             if (time < clip.length) return;
-            if (loop) { time %= clip.length; return; }
             Say("end");
             playing = false;
             time = 0;

@@ -139,7 +139,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class YieldInstruction { }
@@ -197,8 +196,8 @@ namespace UnityEngine
 
         public override Transform transform => this;
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
-        public void SetParent(Transform newParent, bool worldPositionStays)
+        /// <summary>Keeps the local values, as one plain rule.</summary>
+        public void SetParent(Transform newParent)
         {
             bool was = gameObject == null || gameObject.activeInHierarchy;
             parentTransform?.children.Remove(this);
@@ -217,7 +216,7 @@ namespace UnityEngine
             get => parent == null ? localRotation : parent.rotation * localRotation;
             set => localRotation = parent == null ? value : Quaternion.Euler(value.rawEuler - parent.rotation.rawEuler);
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
@@ -271,6 +270,5 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine("log: " + message);
-        public static void LogError(object message) => Console.Error.WriteLine("error: " + message);
     }
 }

@@ -57,9 +57,6 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static float fixedTime;
         public static int frameCount { get; private set; }
-        /// <summary>Exceptions thrown by scripts, logged as Unity logs them, and kept for the host.</summary>
-        public static readonly List<Exception> errors = new List<Exception>();
-        public static event Action beforeFrame;
 
         internal static MethodInfo FindMethod(Type type, string name, int parameters)
         {
@@ -79,11 +76,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Report(e.InnerException); }
         }
 
-        static void Report(Exception e)
-        {
-            errors.Add(e);
-            Console.Error.WriteLine("exception: " + e);
-        }
+        /// <summary>A script's exception is logged, as Unity logs it, and the frame goes on.</summary>
+        static void Report(Exception e) => Console.Error.WriteLine("exception: " + e);
 
         internal static void Awaken(Component c)
         {
@@ -110,7 +104,6 @@ namespace UnityEngine
             frameCount++;
             Time.deltaTime = dt;
             Time.time += dt;
-            beforeFrame?.Invoke();
             var live = Live().ToArray();
             foreach (var b in live) if (!b.started && !b.destroyed) { b.started = true; Call(b, "Start"); }
             for (fixedTime += dt; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime)

@@ -108,7 +108,6 @@ namespace UnityEngine
         public Material material
         {
             get { if (instance == null && sharedMaterial != null) instance = sharedMaterial = new Material(sharedMaterial); return instance; }
-            set { instance = sharedMaterial = value; }
         }
     }
     public class MeshRenderer : Renderer { }

@@ -107,6 +107,5 @@ namespace UnityEngine.UI
     public class CanvasGroup : Behaviour
     {
         public bool blocksRaycasts = true;
-        public float alpha = 1f;
     }
 }
