@@ -169,9 +169,9 @@ public static class Scene
         GameObject playingIcon = UI("PlayingIcon", songPrefab.transform, 60, 60);
         playingIcon.AddComponent<Image>();
         playingIcon.SetActive(false);
-        GameObject names2 = UI("Names", songPrefab.transform, 700, 200);
-        Label("Title", names2.transform, "");
-        Label("Artist", names2.transform, "");
+        GameObject songNames = UI("Names", songPrefab.transform, 700, 200);
+        Label("Title", songNames.transform, "");
+        Label("Artist", songNames.transform, "");
         Set(details, "songPrefab", songPrefab);
 
         // Scan screen

@@ -34,7 +34,6 @@ static class Host
         process.StandardInput.Close();
         string output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
-        if (Environment.GetEnvironmentVariable("HOST_LOG") is string log) File.WriteAllText(Path.Combine(log, $"host-{DateTime.Now:HHmmss.fff}.txt"), commands + "\n=====\n" + output + "\n=====\n" + errors);
         Assert.DoesNotContain("exception:", errors.ToString());
         lock (webLog) return output + string.Join("\n", webLog);
     }

@@ -52,17 +52,17 @@ namespace UnityEngine
         public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] types) : this(name, types.Contains(typeof(RectTransform)), true)
+        public GameObject(string name, params Type[] types) : this(name, types.Contains(typeof(RectTransform)))
         {
             foreach (Type t in types) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
-        internal GameObject(string name, bool rect, bool register)
+        internal GameObject(string name, bool rect)
         {
             this.name = name;
             transform = rect ? new RectTransform() : new Transform();
             transform.go = this;
             components.Add(transform);
-            if (register) PlayerLoop.objects.Add(this);
+            PlayerLoop.objects.Add(this);
         }
 
         public bool activeSelf => active;

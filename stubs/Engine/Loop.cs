@@ -198,7 +198,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject source, Dictionary<object, object> map)
         {
-            var copy = new GameObject(source.name, source.transform is RectTransform, true) { tag = source.tag };
+            var copy = new GameObject(source.name, source.transform is RectTransform) { tag = source.tag };
             if (!source.activeSelf) copy.SetActive(false);
             map[source] = copy;
             map[source.transform] = copy.transform;
