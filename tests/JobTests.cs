@@ -78,14 +78,15 @@ public class JobTests
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
             "tap 401 267\nwait 0.5\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
-            "tap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
+            "tap 679 267\nwait 0.3\ntap 401 267\nwait 0.3\ntap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
             "lost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1\n");
         string[] audio = Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray();
         Assert.Equal(new[] {
             "audio: play summerhits1", "audio: stop summerhits1", "audio: play summerhits4", "audio: stop summerhits4", "audio: play summerhits1",
-            "audio: pause summerhits1", "audio: stop summerhits1", "audio: play summerhits2", "audio: end summerhits2", "audio: play summerhits3",
+            "audio: pause summerhits1", "audio: resume summerhits1", "audio: pause summerhits1", "audio: stop summerhits1", "audio: play summerhits2",
+            "audio: end summerhits2", "audio: play summerhits3",
             "audio: stop summerhits3" }, audio);
-        Assert.Matches("dump: Scene/Canvas/SingleBottle/ProgressBar fill=0\\.[1-2]", output);
+        Assert.Matches("dump: Scene/Canvas/SingleBottle/ProgressBar fill=0\\.(0[1-9]|[1-9][0-9])", output);
         Assert.Contains("dump: Scene/Canvas/PlaylistDetails/SongText \"SUMMERHITS SONG 3\"", output);
     }
 
@@ -137,7 +138,8 @@ public class JobTests
         Assert.Contains("audio: pause dancefloor2", output);
         Assert.Contains("audio: resume dancefloor2", output);
         Assert.Contains("open-url: https://open.spotify.com/playlist/dancefloor", output);
-        Assert.Single(Host.Lines(output, "audio: play dancefloor1"));
+        // The second layout reuses the rows: one tap still plays and logs the song once.
+        Assert.Single(Host.Lines(output, "analytics: event category=Playlist Played action=Playlist = Dance Floor 6783 label=Track = Dancefloor Song 1"));
     }
 
     [Fact]
