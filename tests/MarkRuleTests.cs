@@ -106,4 +106,33 @@ public class MarkRuleTests
         Assert.Equal(255, area[30, 10]);
         UnityEngine.Object.DestroyImmediate(access.gameObject);
     }
+
+    [Fact]
+    public void TheDispatcherConfirmsAMarkReadTwiceHalfASecondApart()
+    {
+        Engine.Start();
+        var managers = new GameObject("Managers");
+        managers.SetActive(false);
+        managers.AddComponent<PlaylistsDataHolder>();
+        managers.AddComponent<SpotifyManager>();
+        var vuforia = managers.AddComponent<CLVuforiaManager>();
+        managers.SetActive(true);
+        var detected = new List<int>();
+        vuforia.onPlaylistDetected += detected.Add;
+        byte[,] summer = Area(MarkImage.Columns(4851)), workout = Area(MarkImage.Columns(10112));
+        void Frame(byte[,] area, int sleep) { Thread.Sleep(sleep); JamMarkDispatcher.instance.startAnalysis(area, Type.redCokeEN, null, null); }
+
+        Frame(summer, 300);   // first read
+        Frame(summer, 300);   // read again, but not half a second after the first
+        Assert.Empty(detected);
+        Frame(summer, 300);
+        Assert.Equal(new[] { 4851 }, detected);
+        Frame(workout, 300);
+        Frame(summer, 600);   // a different read becomes the one to confirm
+        Frame(workout, 600);
+        Assert.Equal(new[] { 4851 }, detected);
+        Frame(workout, 600);
+        Assert.Equal(new[] { 4851, 10112 }, detected);
+        UnityEngine.Object.DestroyImmediate(managers);
+    }
 }

@@ -1,6 +1,6 @@
 /// <summary>
 /// The scan's rules, run from the start: what a frame without a valid mark, the fixed-ID and
-/// landmark targets, inverted marks and the dispatcher's timing do, and how unlocks are kept.
+/// landmark targets and inverted marks do, and how unlocks are kept.
 /// </summary>
 public class ScanRuleTests
 {
@@ -45,16 +45,6 @@ public class ScanRuleTests
         string[] rows = Host.Lines(output, "dump: Scene/Canvas/PlaylistDetails/SongList/Songs/SongRow(Clone)/Names/Title");
         Assert.Equal(new[] { "SUMMERHITS SONG 1", "SUMMERHITS SONG 2", "SUMMERHITS SONG 3", "SUMMERHITS SONG 4", "LOVESONGS SONG 1", "LOVESONGS SONG 2" },
             rows.Select(r => r.Split('"')[1]));
-    }
-
-    [Fact]
-    public void TheSameMarkMustBeReadTwiceHalfASecondApart()
-    {
-        string output = Host.Run($"wait 1\nclick ScanButton\nwait 1.2\ncamera {MarkImage.Write(MarkImage.Columns(4851))}\nfound Bottle_Classic\nwait 0.3\n" +
-                                 $"dump Scene/Canvas/TargetScreen/ScanTitle\ncamera {MarkImage.Write(MarkImage.Columns(10112))}\nwait 2.5\n");
-        Assert.DoesNotContain("Summer Hits", output);
-        int marker = output.IndexOf("dump: Scene/Canvas/TargetScreen/ScanTitle"), unlock = output.IndexOf("label=Playlist = Workout Mix 10112");
-        Assert.True(marker >= 0 && unlock > marker);
     }
 
     [Fact]
