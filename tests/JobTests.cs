@@ -48,13 +48,19 @@ public class JobTests
     [Fact]
     public void AMarkReadTwiceUnlocksItsPlaylistAndMovesToTheBottle()
     {
-        string output = Host.Run(Scan("Bottle_Classic", 4851) + "dump Scene/Canvas/SingleBottle/PlaylistTitle\n");
+        string output = Host.Run("wait 1\nclick PlaylistsButton\nwait 1.2\nclick Scene/Canvas/PlaylistCategories/BackButton\n" + Scan("Bottle_Classic", 4851) +
+            $"dump Scene/Canvas/SingleBottle/PlaylistTitle\nlost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick PlaylistsIcon\nwait 1.2\n" +
+            $"click {Categories}/Recently Unlocked Category\nwait 1\ndump {Categories}\n");
         Assert.Contains("analytics: event category=First Bottle Scanned action=BottleType = Coke Red label=Playlist = Summer Hits 4851", output);
         Assert.Contains("firebase: event Scan Playlist_Name=Summer Hits Bottletype=Coke Red", output);
         Assert.Contains("ad-pixel: https://pixel.admath.example/event/img?mt_id=1154493&v4=Summer+Hits", output);
         Assert.Contains("web: GET /open.spotify.com/playlist/summerhits -> 200", output);
         Assert.Contains("analytics: screen AR Screen", output);
         Assert.Contains("dump: Scene/Canvas/SingleBottle/PlaylistTitle \"Summer Hits\"", output);
+        // The lists built before the scan take the new playlist in.
+        Assert.Contains($"dump: {Categories}/Recently Unlocked Category/Unlocked \"1/1\"", output);
+        Assert.Contains($"dump: {Categories}/Playlists - EN/Recently Unlocked Playlists/Summer Hits/Badge sprite=BadgeUnlocked", output);
+        Assert.Contains($"dump: {Categories}/Sun's Out Category/Unlocked \"1/2\"", output);
     }
 
     [Fact]
