@@ -145,7 +145,9 @@ public static class Program
         Console.WriteLine("dump: " + path + (text != null ? " \"" + text.text + "\"" : "")
             + (image != null && image.fillAmount < 1 ? $" fill={image.fillAmount:F2}" : "")
             + (image?.sprite != null ? " sprite=" + image.sprite.name : "")
-            + (tint != null ? " color=" + (Color32)tint.GetColor() : ""));
+            + (tint != null ? " color=" + (Color32)tint.GetColor() : "")
+            + (t.GetComponent<MeshRenderer>()?.sharedMaterial?.mainTexture is Texture art ? " texture=" + art.name : "")
+            + (t.GetComponent<Dropdown>() is Dropdown list ? " options=" + string.Join("|", list.options.Select(o => o.text)) : ""));
         foreach (Transform child in t)
             if (child.gameObject.activeSelf) Dump(child, path + "/" + child.name);
     }

@@ -292,8 +292,8 @@ public static class Scene
             plane.AddComponent<MeshRenderer>();
             return plane;
         }
-        Plane("AlbumPanel_GLeft", new Vector3(-3, 0, 10), new Vector3(2, 2, 0.1f));
-        Plane("AlbumPanel_GRight", new Vector3(3, 0, 10), new Vector3(2, 2, 0.1f));
+        Plane("AlbumPanel_GLeft", new Vector3(-3, 0, 10), new Vector3(2, 2, 0.1f)).GetComponent<MeshRenderer>().sharedMaterial = rotate.leftMaterial;
+        Plane("AlbumPanel_GRight", new Vector3(3, 0, 10), new Vector3(2, 2, 0.1f)).GetComponent<MeshRenderer>().sharedMaterial = rotate.rightMaterial;
         Plane("PreviousPlane", new Vector3(-3, -5, 12), new Vector3(1.5f, 1.5f, 0.1f));
         Plane("PlayPlane", new Vector3(-1, -5, 12), new Vector3(1.5f, 1.5f, 0.1f)).AddComponent<SpecialButtonClickAnimGO>().onclick = true;
         Plane("PausePlane", new Vector3(1, -5, 12), new Vector3(1.5f, 1.5f, 0.1f));

@@ -140,6 +140,7 @@ public class JobTests
         Assert.Contains($"dump: {rows}/PlayingIcon", output);
         Assert.Contains("dump: Scene/Canvas/PlaylistDetails/SongText \"DANCEFLOOR SONG 2\"", output);
         Assert.Contains("dump: Scene/Canvas/PlaylistDetails/Header color=RGBA(23, 160, 83, 255)", output);
+        Assert.Contains("dump: Scene/Canvas/PlaylistDetails/AlbumArt sprite=https://i.scdn.example/image/dancefloor-album0/300", output);
         Assert.Contains("dump: Scene/Canvas/PlaylistDetails/PlayButton", output);
         Assert.Contains("audio: pause dancefloor2", output);
         Assert.Contains("audio: resume dancefloor2", output);
@@ -153,12 +154,14 @@ public class JobTests
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
             "tap 401 267\nwait 0.5\nclick ARPlay\nwait 0.3\nclick ARPause\nwait 0.3\ndump Scene/Canvas/SingleBottle/ARPlay\n" +
-            "pose ARCamera 0 0 0 -17\nwait 0.3\npose ARCamera 0 0 0 0\nwait 2.5\ndump Scene/Canvas/SingleBottle/TrackText\n" +
+            "dump Scene/ARWorld/AlbumPanel_GLeft\npose ARCamera 0 0 0 -17\nwait 0.3\npose ARCamera 0 0 0 0\nwait 2.5\ndump Scene/Canvas/SingleBottle/TrackText\ndump Scene/ARWorld/AlbumPanel_GLeft\n" +
             "pose Bottle_Classic 0 0 10 52\nwait 0.2\npose Bottle_Classic 0 0 10 75\nwait 0.5\ndump Scene/Canvas/SingleBottle/TrackText\n" +
             "click FullTracksButton\nwait 1.5\ndump Scene/Canvas/PlaylistDetails/SongList/Songs\nclick Scene/Canvas/PlaylistDetails/BackButton\nwait 1\ndump Scene/Canvas/SingleBottle/FullTracksButton\n");
         Assert.Contains("audio: pause summerhits1", output);
         Assert.Contains("dump: Scene/Canvas/SingleBottle/ARPlay", output);
         Assert.Contains("dump: Scene/Canvas/SingleBottle/TrackText \"SUMMERHITS SONG 4\"", output);
+        // The side panels show the neighbours' album art: song 4's before the skip, song 3's after.
+        Assert.Equal(new[] { "summerhits-album0", "summerhits-album1" }, Host.Lines(output, "dump: Scene/ARWorld/AlbumPanel_GLeft texture=").Select(l => l.Split('/')[^2]));
         Assert.Contains("analytics: event category=Interface Events action=Twist to Shuffle Play Last", output);
         Assert.Contains("dump: Scene/Canvas/SingleBottle/TrackText \"SUMMERHITS SONG 1\"", output);
         Assert.Contains("Names/Title \"SUMMERHITS SONG 4\"", output);
@@ -209,6 +212,7 @@ public class JobTests
     {
         string output = Host.Run("wait 1\ndump Scene/SpotifyTest/PlaylistDropdown\nclick Load\nwait 1.5\nclick Play\nwait 0.5\nclick Skip\nwait 0.5\nclick Back\nwait 0.5\n" +
                                  "click Pause\nclick Stop\nclick Play\nwait 0.3\ndump Scene/SpotifyTest\nclick Unload\nwait 0.3\nclick Load\nwait 1.5\n", null, "--spotify-test");
+        Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown options=Summer Hits|Summer Hits|Love Songs|Dance Floor|Road Trip|Workout Mix|Cherry Beats|Vanilla Chill|Retired Mix|Tubes de l'été|Chansons d'amour|Danse|Entraînement", output);
         Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown/Caption \"Summer Hits\"", output);
         Assert.Equal(new[] { "audio: play summerhits1", "audio: stop summerhits1", "audio: play summerhits2", "audio: stop summerhits2", "audio: play summerhits1",
                              "audio: pause summerhits1", "audio: stop summerhits1", "audio: play summerhits1", "audio: stop summerhits1" },
