@@ -83,7 +83,7 @@ public class JobTests
     public void PlaybackPlaysPausesSkipsWithWrapAndLockAndMovesOnAtTheEnd()
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
-            "tap 401 267\nwait 0.5\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
+            "tap 401 267\nwait 1\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
             "tap 679 267\nwait 0.3\ntap 401 267\nwait 0.3\ntap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
             "lost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1\n");
         string[] audio = Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray();
@@ -134,7 +134,7 @@ public class JobTests
     public void DetailsListTheSongsHighlightTheCurrentOneAndOpenSpotify()
     {
         const string rows = "Scene/Canvas/PlaylistDetails/SongList/Songs/SongRow(Clone)";
-        string output = Host.Run(Scan("Bottle_Sprite", 6783) + $"tap 540 1653\nwait 1.5\nclick {rows}[1]\nwait 0.5\ndump Scene/Canvas/PlaylistDetails\n" +
+        string output = Host.Run(Scan("Bottle_Sprite", 6783) + $"tap 540 1653\nwait 1.5\nclick {rows}[1]\nwait 1\ndump Scene/Canvas/PlaylistDetails\n" +
             "click PauseButton\nwait 0.3\ndump Scene/Canvas/PlaylistDetails/PlayButton\nclick PlayButton\nwait 0.3\nclick SpotifyButton\n" +
             "click Scene/Canvas/PlaylistDetails/BackButton\nwait 1\ntap 540 1653\nwait 1.5\nclick " + rows + "[0]\nwait 0.5\n");
         Assert.Contains($"dump: {rows}/PlayingIcon", output);
@@ -153,7 +153,7 @@ public class JobTests
     public void TheBottleScreenTakesTapsGazeTwistAndTheSlideToDetails()
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
-            "tap 401 267\nwait 0.5\nclick ARPlay\nwait 0.3\nclick ARPause\nwait 0.3\ndump Scene/Canvas/SingleBottle/ARPlay\n" +
+            "tap 401 267\nwait 1\nclick ARPlay\nwait 0.3\nclick ARPause\nwait 0.3\ndump Scene/Canvas/SingleBottle/ARPlay\n" +
             "dump Scene/ARWorld/AlbumPanel_GLeft\npose ARCamera 0 0 0 -17\nwait 0.3\npose ARCamera 0 0 0 0\nwait 2.5\ndump Scene/Canvas/SingleBottle/TrackText\ndump Scene/ARWorld/AlbumPanel_GLeft\n" +
             "pose Bottle_Classic 0 0 10 52\nwait 0.2\npose Bottle_Classic 0 0 10 75\nwait 0.5\ndump Scene/Canvas/SingleBottle/TrackText\n" +
             "click FullTracksButton\nwait 1.5\ndump Scene/Canvas/PlaylistDetails/SongList/Songs\nclick Scene/Canvas/PlaylistDetails/BackButton\nwait 1\ndump Scene/Canvas/SingleBottle/FullTracksButton\n");
@@ -210,7 +210,7 @@ public class JobTests
     [Fact]
     public void TheSpotifyTestScreenLoadsTheSelectedPlaylistAndDrivesIt()
     {
-        string output = Host.Run("wait 1\ndump Scene/SpotifyTest/PlaylistDropdown\nclick Load\nwait 1.5\nclick Play\nwait 0.5\nclick Skip\nwait 0.5\nclick Back\nwait 0.5\n" +
+        string output = Host.Run("wait 1\ndump Scene/SpotifyTest/PlaylistDropdown\nclick Load\nwait 1.5\nclick Play\nwait 1\nclick Skip\nwait 0.5\nclick Back\nwait 0.5\n" +
                                  "click Pause\nclick Stop\nclick Play\nwait 0.3\ndump Scene/SpotifyTest\nclick Unload\nwait 0.3\nclick Load\nwait 1.5\n", null, "--spotify-test");
         Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown options=Summer Hits|Summer Hits|Love Songs|Dance Floor|Road Trip|Workout Mix|Cherry Beats|Vanilla Chill|Retired Mix|Tubes de l'été|Chansons d'amour|Danse|Entraînement", output);
         Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown/Caption \"Summer Hits\"", output);
