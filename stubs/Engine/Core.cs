@@ -104,20 +104,9 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => tag == t;
 
-        /// <summary>An active object by name, or by a path of names from a root joined by '/'.</summary>
+        /// <summary>The first active object of that name.</summary>
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.Trim('/').Split('/');
-                foreach (GameObject root in PlayerLoop.objects.ToArray().Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
-                {
-                    Transform t = root.transform.Find(string.Join("/", parts.Skip(1)));
-                    if (parts.Length == 1) return root;
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
             return PlayerLoop.objects.ToArray().FirstOrDefault(g => g.name == name && g.activeInHierarchy && !g.destroyed);
         }
     }
