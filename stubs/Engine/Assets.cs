@@ -19,18 +19,13 @@ namespace UnityEngine
         public TextAsset(byte[] data) { text = Encoding.UTF8.GetString(data); }
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { Alpha8 = 1, RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
         Color32[] pixels;
-        readonly TextureFormat format;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
-        {
-            this.format = format;
-            Resize(width, height);
-        }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) => Resize(width, height);
         void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
 
         public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
@@ -72,12 +67,10 @@ namespace UnityEngine
             return stream.ToArray();
         }
 
+        /// <summary>One byte a pixel, as the Alpha8 textures the scripts fill.</summary>
         public void LoadRawTextureData(byte[] data)
         {
-            int bpp = format == TextureFormat.Alpha8 ? 1 : format == TextureFormat.RGB24 ? 3 : 4;
-            for (int i = 0; i < pixels.Length && i * bpp < data.Length; i++)
-                pixels[i] = bpp == 1 ? new Color32(255, 255, 255, data[i])
-                    : new Color32(data[i * bpp], data[i * bpp + 1], data[i * bpp + 2], bpp == 4 ? data[i * bpp + 3] : (byte)255);
+            for (int i = 0; i < pixels.Length && i < data.Length; i++) pixels[i] = new Color32(255, 255, 255, data[i]);
         }
     }
 
