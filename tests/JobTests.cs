@@ -9,6 +9,9 @@ public class JobTests
 
     const string Categories = "Scene/Canvas/PlaylistCategories/EnglishList/Content";
 
+    /// <summary>A right swipe, and time for the side menu to open.</summary>
+    public const string OpenSideMenu = "swipe 100 900 700 900\nwait 0.8\n";
+
     [Fact]
     public void StartShowsTheLandingPageAndRefreshesArtistsOnline()
     {
@@ -49,7 +52,7 @@ public class JobTests
     public void AMarkReadTwiceUnlocksItsPlaylistAndMovesToTheBottle()
     {
         string output = Host.Run("wait 1\nclick PlaylistsButton\nwait 1.2\nclick Scene/Canvas/PlaylistCategories/BackButton\n" + Scan("Bottle_Classic", 4851) +
-            $"dump Scene/Canvas/SingleBottle/PlaylistTitle\nlost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick PlaylistsIcon\nwait 1.2\n" +
+            $"dump Scene/Canvas/SingleBottle/PlaylistTitle\nlost Bottle_Classic\n{OpenSideMenu}click PlaylistsIcon\nwait 1.2\n" +
             $"click {Categories}/Recently Unlocked Category\nwait 1\ndump {Categories}\n");
         Assert.Contains("analytics: event category=First Bottle Scanned action=BottleType = Coke Red label=Playlist = Summer Hits 4851", output);
         Assert.Contains("firebase: event Scan Playlist_Name=Summer Hits Bottletype=Coke Red", output);
@@ -85,7 +88,7 @@ public class JobTests
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
             "tap 401 267\nwait 1\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
             "tap 679 267\nwait 0.3\ntap 401 267\nwait 0.3\ntap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
-            "lost Bottle_Classic\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1\n");
+            "lost Bottle_Classic\n" + OpenSideMenu + "click ScanIcon\nwait 1\n");
         string[] audio = Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray();
         Assert.Equal(new[] {
             "audio: play summerhits1", "audio: stop summerhits1", "audio: play summerhits4", "audio: stop summerhits4", "audio: play summerhits1",
@@ -123,7 +126,7 @@ public class JobTests
         Host.Run(Scan("Bottle_Sprite", 6783), dataDir);
         string output = Host.Run($"wait 1\nclick PlaylistsButton\nwait 1.2\nclick {Categories}/Dance Party Category\nwait 1\n" +
             $"click {Categories}/Playlists - EN/Dance Party Playlists/Cherry Beats\nwait 1.2\ndump Scene/Canvas/TargetScreen/BackButton\n" +
-            "swipe 100 900 700 900\nwait 0.8\nclick PlaylistsIcon\nwait 1.2\n" +
+            OpenSideMenu + "click PlaylistsIcon\nwait 1.2\n" +
             $"click {Categories}/Dance Party Category\nwait 1\nclick {Categories}/Playlists - EN/Dance Party Playlists/Dance Floor\nwait 2\ndump Scene/Canvas/PlaylistDetails/SongText\n", dataDir);
         Assert.Contains("dump: Scene/Canvas/TargetScreen/BackButton", output);
         Assert.Contains("audio: play dancefloor1", output);
@@ -171,7 +174,7 @@ public class JobTests
     [Fact]
     public void LinksAndSharingFollowTheLanguageAndTheInstalledApp()
     {
-        const string links = "wait 1\nclick GetSpotifyButton\nswipe 100 900 700 900\nwait 0.8\nclick ShareIcon\nclick ContestIcon\nclick TermsIcon\n";
+        const string links = "wait 1\nclick GetSpotifyButton\n" + OpenSideMenu + "click ShareIcon\nclick ContestIcon\nclick TermsIcon\n";
         string english = Host.Run(links);
         Assert.Contains("open-url: https://play.google.com/store/apps/details?id=com.spotify.music&hl=en", english);
         Assert.Contains("share: subject=The new #PlayABottle bottles", english);
@@ -228,7 +231,7 @@ public class JobTests
     public void TheThemeTakesTheColourOfTheLatestUnlockedBottle()
     {
         const string button = "dump Scene/Canvas/TargetScreen/BottomButton\n";
-        string output = Host.Run($"wait 1\nclick ScanButton\nwait 1.2\n{button}camera {MarkImage.Write(MarkImage.Columns(6783))}\nfound Bottle_Sprite\nwait 3\nlost Bottle_Sprite\nswipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1.2\n{button}");
+        string output = Host.Run($"wait 1\nclick ScanButton\nwait 1.2\n{button}camera {MarkImage.Write(MarkImage.Columns(6783))}\nfound Bottle_Sprite\nwait 3\nlost Bottle_Sprite\n{OpenSideMenu}click ScanIcon\nwait 1.2\n{button}");
         Assert.Equal(new[] { "dump: Scene/Canvas/TargetScreen/BottomButton color=RGBA(228, 30, 43, 255)", "dump: Scene/Canvas/TargetScreen/BottomButton color=RGBA(23, 160, 83, 255)" },
             Host.Lines(output, "dump: Scene/Canvas/TargetScreen/BottomButton"));
     }

@@ -4,7 +4,7 @@
 /// </summary>
 public class ScanRuleTests
 {
-    const string ScanViaMenu = "swipe 100 900 700 900\nwait 0.8\nclick ScanIcon\nwait 1.2\n";
+    const string ScanViaMenu = JobTests.OpenSideMenu + "click ScanIcon\nwait 1.2\n";
 
     [Fact]
     public void AFrameWithoutAValidMarkUnlocksNothing()
@@ -54,7 +54,7 @@ public class ScanRuleTests
         string first = Host.Run(JobTests.Scan("Bottle_Classic", 4851), dataDir);
         Assert.Single(Host.Lines(first, "analytics: event category=First Bottle Scanned"));
         string second = Host.Run(JobTests.Scan("Bottle_Classic", 4851) + "lost Bottle_Classic\n" + ScanViaMenu +
-            $"camera {MarkImage.Write(MarkImage.Columns(6783))}\nfound Bottle_Sprite\nwait 3\nlost Bottle_Sprite\nswipe 100 900 700 900\nwait 0.8\nclick PlaylistsIcon\nwait 1.2\n" +
+            $"camera {MarkImage.Write(MarkImage.Columns(6783))}\nfound Bottle_Sprite\nwait 3\nlost Bottle_Sprite\n{JobTests.OpenSideMenu}click PlaylistsIcon\nwait 1.2\n" +
             "click Scene/Canvas/PlaylistCategories/EnglishList/Content/Recently Unlocked Category\nwait 1\ndump Scene/Canvas/PlaylistCategories/EnglishList/Content\n", dataDir);
         Assert.DoesNotContain("First Bottle Scanned", second);
         Assert.Equal(new[] { "analytics: event category=Bottle Scanned action=BottleType = Sprite label=Playlist = Dance Floor 6783" },
