@@ -188,6 +188,8 @@ public class MenuController:MonoBehaviour
     }
     void OnPlaylistActivate(SpotifyPlaylist playList, bool success)
     {
+        if (success)
+            playlistDetailsCont.CreateUISongList();
         if (success && currentState == MenuStates.TargetScreen)
         {
             TransitionPlaylistVertical(false);

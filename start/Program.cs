@@ -80,6 +80,13 @@ public static class Program
                 VuforiaARController.Instance.NotifyPaused(w[0] == "pause");
                 Frame();
                 break;
+            case "select":
+                string dropdownPath = string.Join(" ", w.Skip(1).SkipLast(1));
+                Dropdown dropdown = Find(dropdownPath)?.GetComponent<Dropdown>();
+                if (dropdown == null) Console.WriteLine("host: no active dropdown " + dropdownPath);
+                else dropdown.value = int.Parse(w[^1]);
+                Frame();
+                break;
             case "dump": Dump(w.Length > 1 ? string.Join(" ", w.Skip(1)) : null); break;
             default: Console.WriteLine("host: unknown command " + w[0]); break;
         }

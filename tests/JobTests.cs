@@ -87,7 +87,7 @@ public class JobTests
     {
         string output = Host.Run(Scan("Bottle_Classic", 4851) +
             "tap 401 267\nwait 1\ndump Scene/Canvas/SingleBottle/ProgressBar\ntap 124 267\nwait 0.5\ntap 956 267\ntap 956 267\nwait 0.5\n" +
-            "tap 679 267\nwait 0.3\ntap 401 267\nwait 0.3\ntap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 0.3\ntap 540 1653\nwait 3.5\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
+            "tap 679 267\nwait 0.3\ntap 401 267\nwait 0.3\ntap 679 267\nwait 0.3\ntap 956 267\nwait 0.5\ntap 401 267\nwait 3.5\ndump Scene/Canvas/SingleBottle/TrackText\ntap 540 1653\nwait 0.6\ndump Scene/Canvas/PlaylistDetails/SongText\n" +
             "lost Bottle_Classic\n" + OpenSideMenu + "click ScanIcon\nwait 1\n");
         string[] audio = Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray();
         Assert.Equal(new[] {
@@ -96,6 +96,7 @@ public class JobTests
             "audio: end summerhits2", "audio: play summerhits3",
             "audio: stop summerhits3" }, audio);
         Assert.Matches("dump: Scene/Canvas/SingleBottle/ProgressBar fill=0\\.(0[1-9]|[1-9][0-9])", output);
+        Assert.Contains("dump: Scene/Canvas/SingleBottle/TrackText \"SUMMERHITS SONG 3\"", output);
         Assert.Contains("dump: Scene/Canvas/PlaylistDetails/SongText \"SUMMERHITS SONG 3\"", output);
     }
 
@@ -214,17 +215,21 @@ public class JobTests
     public void TheSpotifyTestScreenLoadsTheSelectedPlaylistAndDrivesIt()
     {
         string output = Host.Run("wait 1\ndump Scene/SpotifyTest/PlaylistDropdown\nclick Load\nwait 1.5\nclick Play\nwait 1\nclick Skip\nwait 0.5\nclick Back\nwait 0.5\n" +
-                                 "click Pause\nclick Stop\nclick Play\nwait 0.3\ndump Scene/SpotifyTest\nclick Unload\nwait 0.3\nclick Load\nwait 1.5\n", null, "--spotify-test");
+                                 "click Pause\nclick Stop\nclick Play\nwait 0.3\ndump Scene/SpotifyTest\nclick Unload\nwait 0.3\n" +
+                                 "select Scene/SpotifyTest/PlaylistDropdown 2\ndump Scene/SpotifyTest/PlaylistDropdown/Caption\nclick Load\nwait 2\nclick Play\nwait 1\ndump Scene/SpotifyTest/Playlist\n", null, "--spotify-test");
         Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown options=Summer Hits|Summer Hits|Love Songs|Dance Floor|Road Trip|Workout Mix|Cherry Beats|Vanilla Chill|Retired Mix|Tubes de l'été|Chansons d'amour|Danse|Entraînement", output);
         Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown/Caption \"Summer Hits\"", output);
         Assert.Equal(new[] { "audio: play summerhits1", "audio: stop summerhits1", "audio: play summerhits2", "audio: stop summerhits2", "audio: play summerhits1",
-                             "audio: pause summerhits1", "audio: stop summerhits1", "audio: play summerhits1", "audio: stop summerhits1" },
+                             "audio: pause summerhits1", "audio: stop summerhits1", "audio: play summerhits1", "audio: stop summerhits1", "audio: play lovesongs1" },
             Host.Lines(output, "audio: ").Select(l => l.Substring(0, l.IndexOf(" at "))).ToArray());
         Assert.Contains("dump: Scene/SpotifyTest/SongTitle \"Summerhits Song 1\"", output);
         Assert.Contains("dump: Scene/SpotifyTest/Artist \"Artist A\"", output);
         Assert.Contains("dump: Scene/SpotifyTest/Playlist \"Summer Hits\"", output);
         Assert.Contains("firebase: event Time_Spent_on_Playlist Playlist_Name=Summer Hits", output);
-        Assert.Equal(2, Host.Lines(output, "web: GET /open.spotify.com/playlist/summerhits -> 200").Length);
+        Assert.Single(Host.Lines(output, "web: GET /open.spotify.com/playlist/summerhits -> 200"));
+        Assert.Contains("dump: Scene/SpotifyTest/PlaylistDropdown/Caption \"Love Songs\"", output);
+        Assert.Contains("web: GET /open.spotify.com/playlist/lovesongs -> 200", output);
+        Assert.Contains("dump: Scene/SpotifyTest/Playlist \"Love Songs\"", output);
     }
 
     [Fact]
