@@ -93,6 +93,11 @@ public class CameraAccess : MonoBehaviour
                 // around the quad, not the quad itself.
                 Vector2 v1 = Camera.main.WorldToScreenPoint(quadRenderer.bounds.min);
                 Vector2 v2 = Camera.main.WorldToScreenPoint(quadRenderer.bounds.max);
+                // A camera facing the quad from another side swaps the corners on screen, so they
+                // are put back in order before the box is cut.
+                Vector2 screenMin = Vector2.Min(v1, v2);
+                v2 = Vector2.Max(v1, v2);
+                v1 = screenMin;
                 // Only the min corner is checked against the screen. Indices past the image edge
                 // are limited by the Min clamps and the catch below.
                 if (v1.x < 0 || v1.y < 0)

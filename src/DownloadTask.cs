@@ -56,7 +56,9 @@ public class DownloadTask : MonoBehaviour
             yield return null;
         }
 
-        this.bytes = www.bytes;
+        // A failed download hands on no bytes, so the callback can tell it from a file.
+        this.bytes = string.IsNullOrEmpty(www.error) ? www.bytes : null;
+        www.Dispose();
         onDownloadComplete(this);
 
         yield return null;

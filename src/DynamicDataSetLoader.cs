@@ -97,16 +97,26 @@ public class DynamicDataSetLoader : MonoBehaviour
             addedObjects = new List<GameObject>();
         }
      
-        // If loading fails, nothing is stored and the tracker is left as it was.
+        // If loading fails, the new dataset is destroyed, nothing is stored and the tracker is
+        // left as it was.
         if (dataSet.Load(dataSetName))
         {
-            // Loading the same name again replaces the earlier entry.
+            // Loading the same name again replaces the earlier entry, which is deactivated and
+            // destroyed first.
+            if (dataSetsLoaded.ContainsKey(dataSetName))
+            {
+                objectTracker.Stop();
+                objectTracker.DeactivateDataSet(dataSetsLoaded[dataSetName]);
+                objectTracker.DestroyDataSet(dataSetsLoaded[dataSetName], false);
+            }
             dataSetsLoaded[dataSetName] = dataSet;
             objectTracker.Stop();  // stop tracker so that we can add new dataset
             if (!objectTracker.ActivateDataSet(dataSet))
             {
                 // Note: ImageTracker cannot have more than 100 total targets activated
             }
+            // Started again, as activateDataSet does, so the new targets are tracked.
+            objectTracker.Start();
 
             int counter = 0;
             IEnumerable<TrackableBehaviour> tbs = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
@@ -140,6 +150,10 @@ public class DynamicDataSetLoader : MonoBehaviour
                     }
                 }
             }
+        }
+        else
+        {
+            objectTracker.DestroyDataSet(dataSet, false);
         }
     }
 }

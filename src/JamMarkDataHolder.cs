@@ -129,8 +129,8 @@ public class JamMarkDataHolder
 	}
 	
 	/// <summary>
-	/// A single Mixed sample, or any disagreement among the centre and four corners, makes the
-	/// whole result Mixed.
+	/// A single Mixed sample, or any disagreement among the centre, the four corners and two
+	/// random inner points, makes the whole result Mixed.
 	/// </summary>
 	public eColorType rectangleColor(Vector2 relativeLeftBottomCorner, Vector2 relativeSize)
 	{
@@ -141,7 +141,7 @@ public class JamMarkDataHolder
 		res = mixColors(res, pixelColor(relativeLeftBottomCorner + new Vector2(relativeSize.x, 0)));
 		for (int i = 0; i < 2; i++ )
 		{
-			mixColors(res, pixelColor(relativeLeftBottomCorner + new Vector2(UnityEngine.Random.Range(0f, relativeSize.x), UnityEngine.Random.Range(0f, relativeSize.y) )));
+			res = mixColors(res, pixelColor(relativeLeftBottomCorner + new Vector2(UnityEngine.Random.Range(0f, relativeSize.x), UnityEngine.Random.Range(0f, relativeSize.y) )));
 		}
 		
 		return res;
@@ -162,7 +162,7 @@ public class JamMarkDataHolder
 		// A few fixed points around the centre and a few random ones inside the circle.
 		points.Add(circleRelativeCenter + new Vector2(-circleRelativeRadius, 0));
 		points.Add(circleRelativeCenter + new Vector2(0, circleRelativeRadius));
-		points.Add(circleRelativeCenter + new Vector2(circleRelativeRadius, circleRelativeRadius));
+		points.Add(circleRelativeCenter + new Vector2(circleRelativeRadius, 0));
 		points.Add(circleRelativeCenter + new Vector2(0, -circleRelativeRadius));
 		
 		for (int i = 0; i < 2; i++ )

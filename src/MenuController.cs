@@ -463,6 +463,8 @@ public class MenuController:MonoBehaviour
     }
     public void ActivatePopUpNotice(bool active)
     {
+        // An earlier showing's pending auto-hide ends here, so it can't hide a newer notice.
+        StopCoroutine("TransitionPopupNotice");
         StartCoroutine("TransitionPopupNotice", new bool[] { active, true });
     }
 
@@ -599,9 +601,10 @@ public class MenuController:MonoBehaviour
         }
         else
         {
-            // This cancels tweens on the side menu root, not on menuTransform, so an opening tween
-            // on the background may still be running.
+            // An opening tween still running on the background is cancelled too, so it can't
+            // fight the slide-out.
             LeanTween.cancel(sideMenu.gameObject);
+            LeanTween.cancel(menuTransform.gameObject);
             LeanTween.move(menuTransform,
                 new Vector3(transitionInPosX, 0, 0), animated ? 0.5f : 0f).setEase(LeanTweenType.easeOutQuart).setOnComplete(() =>
                 {

@@ -30,7 +30,8 @@ public class ParticleMeshBubbleShapeExample : ParticleMesh<ExampleBubbleShapePar
 	float spawnsPerSecondLast;
 	SoftTimer spawnTimer;
 
-	static int spawnerSequence = 0;
+	// Each emitter walks its own spawn points, so the position is kept per instance.
+	int spawnerSequence = 0;
 	
 	void Start() {
 		this.timer = new SoftTimer(0.5);

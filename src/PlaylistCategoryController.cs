@@ -302,7 +302,6 @@ public class PlaylistCategoryController : MonoBehaviour
             PlaylistsDataHolder.CategoryData playlists = categoryInOrder.Value;
             CategoryContainer category = new CategoryContainer();
             category.data = playlists;
-            category.numberOfPlaylists = playlists.playlistIDs.Count;
 
             GameObject playlistParentObject = new GameObject(categoryInOrder.Key + " Playlists", typeof(RectTransform));
             RectTransform playlistParentTemp = (RectTransform)playlistParentObject.transform;
@@ -321,6 +320,8 @@ public class PlaylistCategoryController : MonoBehaviour
                     playlistCounter++;
                 }
             }
+            // The count is of rows made, which addRecentlyUnlocked uses as the next row's index.
+            category.numberOfPlaylists = playlistCounter;
 
             playlistParentTemp.parent = playlistParent;
             playlistParentTemp.localScale = new Vector3(1, 1, 1);
@@ -468,7 +469,8 @@ public class PlaylistCategoryController : MonoBehaviour
             if (child.name == "Badge")
             {
                 // The badge, title and artist lists are indexed by row. SetUnlockedPlaylists and
-                // ResetCategories address them by the playlist's position in data.playlistIDs.
+                // ResetCategories address them by the playlist's position in data.playlistIDs,
+                // passing over IDs that got no row.
                 currentCategory.badgeImageList.Insert(index, child.GetComponent<Image>());
 
                 // Rows start in the locked look: grey text, and the other locked badge for
@@ -526,14 +528,17 @@ public class PlaylistCategoryController : MonoBehaviour
                 recentlyAdded.parentButton.localPosition = new Vector3(0, -categoryButtonHeightTemp / 2, 0);
                 recentlyAdded.parentButtonDefaultPosition = recentlyAdded.parentButton.localPosition;
                 recentlyAdded.data.playlistIDs.Add(internalPlaylistID);
-                AddPlaylistUI(internalPlaylistID, recentlyAdded.numberOfPlaylists, recentlyAdded.dropdownParent, recentlyAdded);
-                recentlyAdded.numberOfPlaylists++;
+                // An ID with no data gets no row, so it isn't counted.
+                if (AddPlaylistUI(internalPlaylistID, recentlyAdded.numberOfPlaylists, recentlyAdded.dropdownParent, recentlyAdded))
+                {
+                    recentlyAdded.numberOfPlaylists++;
+                }
                 recentlyAdded.dropdownParent.anchoredPosition3D = new Vector3(0, recentlyAdded.numberOfPlaylists * playListButtonHeightTemp - dropdownParentHeightTemp - categoryButtonHeightTemp + 5, 0);
             }
         }
 
-        // Every button and dropdown is laid out again by list position, hidden categories
-        // included. Their new defaults are stored for Dropdown and ResetCategories.
+        // Every button and dropdown is laid out again; as at build, a hidden category takes no
+        // slot. Their new defaults are stored for Dropdown and ResetCategories.
         int i = 0;
         ///Re-constrain all categories & playlists
         foreach (CategoryContainer category in categories)
@@ -542,7 +547,10 @@ public class PlaylistCategoryController : MonoBehaviour
             category.parentButtonDefaultPosition = category.parentButton.localPosition;
             category.dropdownParent.anchoredPosition = new Vector2(0, category.numberOfPlaylists * playListButtonHeightTemp - dropdownParentHeightTemp - (i + 1) * categoryButtonHeightTemp + 5);
             category.dropdownParentDefaultPos = category.dropdownParent.anchoredPosition;
-            i++;
+            if (category.parentButton.gameObject.activeSelf)
+            {
+                i++;
+            }
         }
     }
 
@@ -560,6 +568,11 @@ public class PlaylistCategoryController : MonoBehaviour
         // and its collapsed default is raised one row height so the extra default-playlists
         // element fits.
         int sunsOutIndex = categoriesList.FindIndex(j => j == categoriesList.Find(i => i.dropdownParent.name.Contains("All Smiles")));
+        // With no such category there is no dropdown to grow, so nothing changes.
+        if (sunsOutIndex < 0)
+        {
+            return;
+        }
 
         if (CLVuforiaManager.Instance.frenchEnabled || CLVuforiaManager.Instance.overrideScanLanguage == Language.French)
         {
@@ -602,6 +615,11 @@ public class PlaylistCategoryController : MonoBehaviour
             foreach (int playlistID in categoriesList[i].data.playlistIDs)
             {
                 PlaylistsDataHolder.PlaylistData playlistData = PlaylistsDataHolder.instance.getPlaylistDataFromInternalID(playlistID);
+                // An ID with no data got no row, as in AddPlaylistUI.
+                if (playlistData.playListID < 0)
+                {
+                    continue;
+                }
                 // Artist text is restored for each row, in the order of data.playlistIDs.
                 categoriesList[i].artistTextList[artistCounter].text = playlistData.artists;
                 artistCounter++;
@@ -630,6 +648,11 @@ public class PlaylistCategoryController : MonoBehaviour
             int badgeCounter = 0;
             foreach (int playlistID in categoriesList[i].data.playlistIDs)
             {
+                // An ID with no data got no row, as in AddPlaylistUI, so it takes no badge.
+                if (PlaylistsDataHolder.instance.getPlaylistDataFromInternalID(playlistID).playListID < 0)
+                {
+                    continue;
+                }
                 // A playlist counts as unlocked if any of its equalizer IDs is in the unlocked
                 // list.
                 List<int> possibleUnlocked = PlaylistsDataHolder.instance.getEqualizerIDs(playlistID);
@@ -714,6 +737,10 @@ public class PlaylistCategoryController : MonoBehaviour
             if (playlistLoadedGO != null)
             {
                 playlist = playlistLoadedGO.GetComponent<SpotifyPlaylist>();
+            }
+            else
+            {
+                yield return null;
             }
         }
 

@@ -231,9 +231,8 @@ public class PlaylistDetailsController : MonoBehaviour
         Transform pPlayIcon = listOfSongs[previousIndex].GetChild(0);
         Transform pSongParent = listOfSongs[previousIndex].GetChild(1);
         Transform pArtistSongNameParent = pSongParent.GetChild(0);
-        // Both names point to the same first child, so only the title text is recoloured and
-        // scrolled.
-        Transform pSongNameParent = pSongParent.GetChild(0);
+        // The title (child 0) is recoloured and scrolled, the artist (child 1) recoloured.
+        Transform pSongNameParent = pSongParent.GetChild(1);
         LeanTween.cancel(pPlayIcon.gameObject);
         LeanTween.cancel(pSongParent.gameObject);
         LeanTween.cancel(pArtistSongNameParent.gameObject);
@@ -248,7 +247,7 @@ public class PlaylistDetailsController : MonoBehaviour
         Transform currentPlayIcon = listOfSongs[index].GetChild(0);
         Transform currentSongParent = listOfSongs[index].GetChild(1);
         Transform currentArtistSongNameParent = currentSongParent.GetChild(0);
-        Transform currentSongNameParent = currentSongParent.GetChild(0);
+        Transform currentSongNameParent = currentSongParent.GetChild(1);
         LeanTween.cancel(currentPlayIcon.gameObject);
         LeanTween.cancel(currentSongParent.gameObject);
         LeanTween.cancel(playIcon.gameObject);
@@ -340,10 +339,12 @@ public class PlaylistDetailsController : MonoBehaviour
     public void SetCurrentTrackAlbumArt()
     {
         Texture2D artistTrackAlbumArt = SpotifyManager.Instance.getCurrentTrackAlbumArt();
-        // Throws if no album art is loaded yet; WaitToSetSetCurrentTrackAlbumArt checks for that
-        // case.
-        Sprite artistTrackAlbumArtSprite = Sprite.Create(artistTrackAlbumArt, new Rect(0f, 0f, artistTrackAlbumArt.width, artistTrackAlbumArt.height), new Vector2(.5f, .5f));
-        artistAlbumArt.sprite = artistTrackAlbumArtSprite;
+        // Art not loaded yet leaves the old sprite, as in WaitToSetSetCurrentTrackAlbumArt.
+        if (artistTrackAlbumArt != null)
+        {
+            Sprite artistTrackAlbumArtSprite = Sprite.Create(artistTrackAlbumArt, new Rect(0f, 0f, artistTrackAlbumArt.width, artistTrackAlbumArt.height), new Vector2(.5f, .5f));
+            artistAlbumArt.sprite = artistTrackAlbumArtSprite;
+        }
     }
 
     public void SkipForward()
@@ -351,9 +352,8 @@ public class PlaylistDetailsController : MonoBehaviour
         SetCurrentTrackText();
         SetCurrentTrackAlbumArt();
         HighlightCurrentTrack();
-        // Starts without stopping a running copy, unlike WaveAnimation, so two sequences can
-        // overlap.
-        StartCoroutine("PlayWaveAnimation");
+        // Restarts the sequence, so two copies never overlap.
+        WaveAnimation();
     }
 
     public void SkipBackward()
@@ -361,7 +361,7 @@ public class PlaylistDetailsController : MonoBehaviour
         SetCurrentTrackText();
         SetCurrentTrackAlbumArt();
         HighlightCurrentTrack();
-        StartCoroutine("PlayWaveAnimation");
+        WaveAnimation();
     }
 
     public void SetTrackDetails()

@@ -480,7 +480,9 @@ public class PlaylistsDataHolder : MonoBehaviour
 				PlaylistData playlist = createPlaylistData(playlistValues, false);
 
 				// if the number of sets is greater than one, do not allow it to be added, due to no delineation existing between songs
-				if (playlist.equalizerIDs.Count > 1)
+				// A row merged into an existing playlist is skipped too when its bottle name is
+				// unknown and it added no pair.
+				if (playlist.equalizerIDs.Count > 1 || playlistDictionary.ContainsKey(playlist.playListID))
 				{
 					continue;
 				}
@@ -535,6 +537,7 @@ public class PlaylistsDataHolder : MonoBehaviour
 			Debug.Log(www.error);
 			lines = new string[0];
 		}
+		www.Dispose();
 
 		int maxColumnIndex = maxIndexesPresent();
 

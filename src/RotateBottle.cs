@@ -148,8 +148,9 @@ public class RotateBottle : MonoBehaviour
     public void ResetUI()
     {
 		// This stops the fades and the skip coroutines on this component only. Coroutines started
-		// on scanSBCont keep running.
+		// on scanSBCont keep running. A stopped skip can't end its wait, so the wait ends here.
 		StopAllCoroutines();
+		should_wait = false;
 		
 		leftMaterial.SetFloat("_PercentVisible",1);
 		// These values match the end state of FadeOutAlbumArt: left fully visible, right hidden.

@@ -15,12 +15,17 @@ public class SingleBottleTheme : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        // Subscribed without unsubscribing; a destroyed instance stays in the event's list.
+        // Unsubscribed in OnDestroy, so a destroyed instance leaves the event's list.
         CLVuforiaManager.Instance.onBottleThemeChanged += OnBottleThemeChanged;
 
         // Applies the current colour now, since the event fires only on later changes.
         OnBottleThemeChanged();
 	}
+
+    void OnDestroy()
+    {
+        CLVuforiaManager.Instance.onBottleThemeChanged -= OnBottleThemeChanged;
+    }
 
     void OnBottleThemeChanged()
     {

@@ -63,10 +63,9 @@ public class SpecialButtonClickAnimGO : MonoBehaviour {
             return;
 
         LeanTween.cancel(item);
-        // The current scale becomes the rest size, so enabling mid-tween can fix a shrunken size
-        // as the new original.
-        targetSize = item.transform.localScale;
-        originalSize = targetSize;
+        // The rest size recorded in Awake is restored, so enabling mid-tween doesn't keep a
+        // shrunken size.
+        targetSize = originalSize;
         item.transform.localScale = originalSize;
 
         LeanTween.scale(item, new Vector3(originalSize.x * shrinkFactor, originalSize.y * shrinkFactor, originalSize.z * shrinkFactor), 0.1f).setEase(LeanTweenType.easeOutExpo).setOnComplete(delegate () {

@@ -59,10 +59,11 @@ public class SpotifyManager : MonoBehaviour
 	
 	private void Awake()
 	{
-		// A second instance destroys its own GameObject, but execution continues and the static
-		// reference is still overwritten with this instance.
+		// A second instance destroys its own GameObject and stops here, so the static reference
+		// keeps the live manager.
 		if (instance != null && instance != this) {
 			Destroy(this.gameObject);
+			return;
 		}
 		instance = this;
 
@@ -148,9 +149,9 @@ public class SpotifyManager : MonoBehaviour
 	/// one with a zero total. For example, 900,000,000 ticks at 100 ns each is 90 seconds.
 	/// </summary>
 	public void updatePlaylistTimeOn(bool isOn) {
-		if (playlistTimeOn) {
-			// Reads the current playlist's name for the event labels, so this must run before the
-			// playlist is destroyed or the lookup fails.
+		// Reads the current playlist's name for the event labels, so this must run before the
+		// playlist is destroyed. While none is current yet (still loading), nothing is reported.
+		if (playlistTimeOn && getCurrentPlaylist() != null) {
 			playlistTotalTime += System.DateTime.Now.Ticks - playlistStartTime;
 			GoogleAnalyticsV4 googleAnalytics = GoogleAnalyticsV4.getInstance();
 			if(googleAnalytics != null){
@@ -190,7 +191,7 @@ public class SpotifyManager : MonoBehaviour
 			Playlist.transform.parent = this.gameObject.transform;
 			PlaylistsDataHolder.PlaylistData playListData = PlaylistsDataHolder.instance.getPlaylistData(playlistID);
 			// A negative ID from the data holder means the ID is not usable; nothing is stored,
-			// and the new GameObject stays under this object.
+			// the new GameObject is destroyed and the failure is reported.
 			if( playListData.playListID >= 0)
 			{
 				yield return StartCoroutine(Playlist.GetComponent<SpotifyPlaylist>().activatePlaylistAsync(playlistID));
@@ -199,6 +200,11 @@ public class SpotifyManager : MonoBehaviour
 				playlistMap[playlistID].playlistObject = Playlist.GetComponent<SpotifyPlaylist>();
 				currentPlaylistID = playlistID;
 				playlistActive = true;
+			}
+			else
+			{
+				Destroy(Playlist);
+				activatePlaylistCB(null,false);
 			}
 		}
 		else {
@@ -399,7 +405,7 @@ public class SpotifyManager : MonoBehaviour
 	/// (0.25 s) of frame time.
 	/// </summary>
 	public void skipForward() {
-		if (!lockControls) {
+		if (!lockControls && getCurrentPlaylist() != null) {
 			getCurrentPlaylist().stopTrack ();
 			getCurrentPlaylist().skipForward();
 			lockControls = true;
@@ -408,7 +414,7 @@ public class SpotifyManager : MonoBehaviour
 	}
 
 	public void skipBackward() {
-		if (!lockControls) {
+		if (!lockControls && getCurrentPlaylist() != null) {
 			getCurrentPlaylist().stopTrack ();
 			getCurrentPlaylist().skipBackward();
 			lockControls = true;

@@ -65,7 +65,7 @@ public static class Program
             case "lost":
                 TrackableBehaviour target = UnityEngine.Object.FindObjectsOfType<TrackableBehaviour>().FirstOrDefault(t => t.TrackableName == w[1]);
                 if (target == null) Console.WriteLine("host: no target " + w[1]);
-                else if (!target.SetTracked(w[0] == "found")) Console.WriteLine("host: target " + w[1] + " is not in an active data set");
+                else if (!target.SetTracked(w[0] == "found")) Console.WriteLine("host: target " + w[1] + " is not in an active data set or its tracker is stopped");
                 Frame();
                 break;
             case "pose":

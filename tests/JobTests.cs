@@ -64,6 +64,10 @@ public class JobTests
         Assert.Contains($"dump: {Categories}/Recently Unlocked Category/Unlocked \"1/1\"", output);
         Assert.Contains($"dump: {Categories}/Playlists - EN/Recently Unlocked Playlists/Summer Hits/Badge sprite=BadgeUnlocked", output);
         Assert.Contains($"dump: {Categories}/Sun's Out Category/Unlocked \"1/2\"", output);
+
+        // A camera facing the bottle from behind swaps the quad's corners on screen; the mark is read all the same.
+        string turned = Host.Run("pose ARCamera 0 0 0 180\npose Bottle_Sprite 0 0 -10 180\n" + Scan("Bottle_Sprite", 6783));
+        Assert.Contains("firebase: event Scan Playlist_Name=Dance Floor Bottletype=Sprite", turned);
     }
 
     [Fact]
@@ -104,7 +108,9 @@ public class JobTests
     public void PlaylistsScreenBuildsBothLanguagesWithCountsAndDropdowns()
     {
         string dataDir = Host.NewDataDir();
-        Host.Run(Scan("Bottle_Sprite", 6783), dataDir);
+        // An unlock kept from an older table, whose ID no playlist has now, gets no row and no count.
+        File.WriteAllText(Path.Combine(dataDir, "playerprefs.json"), "{\"hasUpgradedTo2017\":\"TRUE\",\"playlists\":\"99999\"}");
+        Host.Run("wait 1\nclick PlaylistsButton\nwait 1.2\nclick Scene/Canvas/PlaylistCategories/BackButton\n" + Scan("Bottle_Sprite", 6783), dataDir);
         string output = Host.Run($"wait 1\nclick PlaylistsButton\nwait 1.2\ndump {Categories}\nclick {Categories}/Dance Party Category\nwait 1\n" +
             $"dump {Categories}/Playlists - EN/Dance Party Playlists\nclick {Categories}/Dance Party Category\nwait 1.2\ndump {Categories}/Playlists - EN/Dance Party Playlists\n" +
             "click FrenchTab\nwait 0.5\nclick Scene/Canvas/PlaylistCategories/FrenchList/Content/Sous le soleil Category\nwait 1\n" +
@@ -197,7 +203,7 @@ public class JobTests
         string output = Host.Run("wait 1\nfound CokeClassicLogo\ndump Scene/Managers/CokeClassicLogo\nclick ScanButton\nwait 1.2\nclick Scene/Canvas/TargetScreen/BackButton\nwait 1.2\n" +
                                  "lost CokeClassicLogo\nfound CokeClassicLogo\nclick ScanButton\nwait 1.2\nfound CokeClassicLogo\n");
         Assert.Contains("dump: Scene/Managers/CokeClassicLogo/BrandLogo(Clone)", output);
-        Assert.Single(Host.Lines(output, "host: target CokeClassicLogo is not in an active data set"));
+        Assert.Single(Host.Lines(output, "host: target CokeClassicLogo is not in an active data set or its tracker is stopped"));
     }
 
     [Fact]

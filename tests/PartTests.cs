@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,6 +31,13 @@ public class PartTests
         Engine.RunUntil(() => done != null);
         Assert.Equal("{\"bottles\":[\"classic\",\"diet\",\"sprite\"]}", Encoding.UTF8.GetString(done.getBytes()));
         Object.DestroyImmediate(done.gameObject);
+
+        // A file the server doesn't have hands on no bytes.
+        DownloadTask failed = null;
+        new GameObject("Download").AddComponent<DownloadTask>().Init("missing.json", task => failed = task).StartDownload();
+        Engine.RunUntil(() => failed != null);
+        Assert.Null(failed.getBytes());
+        Object.DestroyImmediate(failed.gameObject);
     }
 
     [Fact]
@@ -99,7 +107,14 @@ public class PartTests
         for (int x = 0; x < 8; x++) for (int y = 0; y < 8; y++) shape.spawnTexture.SetPixel(x, y, Color.white);
         shape.lerpActivate = true;
         shapeObject.SetActive(true);
-        Engine.Run(0.5f);
+        // A second emitter, with no texture, walks its own spawn points.
+        GameObject plainShape = new GameObject("PlainShape", typeof(MeshFilter), typeof(ParticleMeshBubbleShapeExample));
+        var errors = new StringWriter();
+        TextWriter standardError = Console.Error;
+        Console.SetError(errors);
+        try { Engine.Run(0.5f); } finally { Console.SetError(standardError); }
+        Assert.DoesNotContain("exception:", errors.ToString());
+        Object.DestroyImmediate(plainShape);
         Assert.InRange(shape.activeParticles, 60, 110);
         Engine.Run(1f);
         // Fully lerped, each bright bubble sits at its place in the shape, give or take its wobble.
@@ -157,6 +172,14 @@ public class PartTests
         button.SetActive(true);
         Engine.Run(0.1f);
         Assert.True(button.transform.localScale.x < 1);
+        Engine.Run(0.3f);
+        Assert.Equal(Vector3.one, button.transform.localScale);
+        // Hidden mid-pulse and shown again, it pulses about its first size.
+        button.SetActive(false);
+        button.SetActive(true);
+        Engine.Run(0.05f);
+        button.SetActive(false);
+        button.SetActive(true);
         Engine.Run(0.3f);
         Assert.Equal(Vector3.one, button.transform.localScale);
         button.GetComponent<SpecialButtonClickAnimGO>().onclick = true;
@@ -232,6 +255,17 @@ public class PartTests
         Assert.Equal("", holder.getPlaylistData(10112).artists);
         Assert.Equal(-1, holder.getInternalID(99999));
         Object.DestroyImmediate(holder.gameObject);
+
+        // A row that repeats a playlist's URL with an unknown bottle name is passed over, and the rows after it load.
+        string resources = Directory.CreateTempSubdirectory("resources-").FullName;
+        List<string> rows = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "Playlists_Data.csv")).ToList();
+        rows.Insert(2, "EN,Summer Hits,Sun's Out,Coke Classic,7777,https://open.spotify.com/playlist/summerhits,Nobody");
+        File.WriteAllLines(Path.Combine(resources, "Playlists_Data.csv"), rows);
+        Environment.SetEnvironmentVariable("APP_RESOURCES", resources);
+        try { holder = new GameObject("Data").AddComponent<PlaylistsDataHolder>(); }
+        finally { Environment.SetEnvironmentVariable("APP_RESOURCES", null); }
+        Assert.Equal(new[] { 4851, 3981, 2690, 6783, 15011, 10112, 444444, 555555, 2501, 586, 7822, 12538, 5270 }, holder.getAllPlaylistIDs());
+        Object.DestroyImmediate(holder.gameObject);
     }
 
     [Fact]
@@ -266,12 +300,27 @@ public class PartTests
         GameObject managers = Inactive("Managers");
         managers.AddComponent<PlaylistsDataHolder>();
         var spotify = managers.AddComponent<SpotifyManager>();
+        var vuforia = managers.AddComponent<CLVuforiaManager>();
+        vuforia.dataSetLoader = managers.AddComponent<DynamicDataSetLoader>();
         managers.SetActive(true);
         Frame();
+        // A second manager goes, and the first stays the instance.
+        new GameObject("Duplicate").AddComponent<SpotifyManager>();
+        Assert.Same(spotify, SpotifyManager.Instance);
+        // A theme that is destroyed leaves the theme event.
+        var theme = Inactive("Theme").AddComponent<SingleBottleTheme>();
+        foreach (string part in new[] { "scanBottleBottomButton", "playlistDetailTopView", "playlistWave" })
+            typeof(SingleBottleTheme).GetField(part, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(theme, new GameObject(part, typeof(CanvasRenderer)));
+        theme.gameObject.SetActive(true);
+        Frame();
+        Object.DestroyImmediate(theme.gameObject);
+        Assert.Null(typeof(CLVuforiaManager).GetField("onBottleThemeChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(vuforia));
         bool? success = null;
         SpotifyPlaylist playlist = null;
         spotify.activationCB += (p, ok) => { playlist = p; success = ok; };
         spotify.StartCoroutine(spotify.activatePlaylist(2690));
+        // Quitting while the playlist loads reports no time, as none is current yet.
+        spotify.OnApplicationQuit();
         Engine.RunUntil(() => success != null);
         Assert.True(success);
         SpotifyTrack track = playlist.getTrack(1);

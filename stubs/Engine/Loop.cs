@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop, Time and Input: runs frames (input, Starts, FixedUpdates,
-// Updates, coroutines, audio, tweens, OnGUI, end-of-frame destroys) and clones objects for
-// Instantiate. The host (the start) feeds input and calls Frame.
+// Updates, coroutines, audio, tweens, OnGUI, end-of-frame destroys with their OnDestroy) and clones
+// objects for Instantiate. The host (the start) feeds input and calls Frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -170,11 +170,15 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (Component c in go.components.ToArray()) c.destroyed = true;
+                foreach (Component c in go.components.ToArray()) { if (c is MonoBehaviour mb && mb.awoken) Call(mb, "OnDestroy"); c.destroyed = true; }
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
             }
-            else if (o is Component comp && comp.gameObject != null) comp.gameObject.components.Remove(comp);
+            else if (o is Component comp && comp.gameObject != null)
+            {
+                if (comp is MonoBehaviour mb && mb.awoken) Call(mb, "OnDestroy");
+                comp.gameObject.components.Remove(comp);
+            }
             o.destroyed = true;
             behaviours.RemoveAll(b => b.destroyed);
         }

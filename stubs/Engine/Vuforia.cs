@@ -76,6 +76,7 @@ namespace Vuforia
         public DataSet CreateDataSet() => new DataSet();
         public bool ActivateDataSet(DataSet dataSet) { if (!active.Contains(dataSet)) active.Add(dataSet); return true; }
         public bool DeactivateDataSet(DataSet dataSet) => active.Remove(dataSet);
+        public bool DestroyDataSet(DataSet dataSet, bool destroyTrackables) => !active.Contains(dataSet);
         public IEnumerable<DataSet> GetActiveDataSets() => active.ToArray();
     }
 
@@ -121,10 +122,11 @@ namespace Vuforia
         }
 
         /// <summary>Host: the target is found or lost. A target of a data set is seen only while
-        /// that set is active.</summary>
+        /// that set is active and the tracker runs.</summary>
         public bool SetTracked(bool tracked)
         {
-            if (tracked && dataSet != null && !TrackerManager.Instance.GetTracker<ObjectTracker>().GetActiveDataSets().Contains(dataSet)) return false;
+            ObjectTracker tracker = TrackerManager.Instance.GetTracker<ObjectTracker>();
+            if (tracked && dataSet != null && (!tracker.IsActive || !tracker.GetActiveDataSets().Contains(dataSet))) return false;
             Status previous = CurrentStatus;
             CurrentStatus = tracked ? Status.TRACKED : Status.NOT_FOUND;
             foreach (var h in handlers.ToArray()) h.OnTrackableStateChanged(previous, CurrentStatus);
