@@ -271,8 +271,7 @@ public class CameraAccess : MonoBehaviour
             }
             
             Vector3 currentQuadPos = Camera.main.WorldToScreenPoint(targetQuad.transform.position);
-            float quadMovementOffset = -1;
-            quadMovementOffset = Vector3.Distance(currentQuadPos, lastKnownQuadPos);
+            float quadMovementOffset = Vector3.Distance(currentQuadPos, lastKnownQuadPos);
             
             // Scans only if the quad moved at most 50 screen pixels since the last matching call.
             // The first call compares against the zero vector.

@@ -118,7 +118,6 @@ public class DynamicDataSetLoader : MonoBehaviour
             // Started again, as activateDataSet does, so the new targets are tracked.
             objectTracker.Start();
 
-            int counter = 0;
             IEnumerable<TrackableBehaviour> tbs = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
             foreach (TrackableBehaviour tb in tbs) {
                 // Only behaviours still carrying Unity's default object name are picked up. The
@@ -128,7 +127,7 @@ public class DynamicDataSetLoader : MonoBehaviour
                     // add additional script components for trackable
                     
                     tb.gameObject.transform.parent = parent.transform;
-                    tb.gameObject.name = (tb as TrackableBehaviour).TrackableName;
+                    tb.gameObject.name = tb.TrackableName;
 
                     // Only this parent's targets get the default visibility handler.
                     if (parent.name == "CokeClassicUniqParent") {
@@ -142,7 +141,7 @@ public class DynamicDataSetLoader : MonoBehaviour
                     // origin at half scale.
                     if (augmentationObject != null && dataSetName == "CokeBrands")
                     {
-                        GameObject augmentation = (GameObject)Instantiate(augmentationObject);
+                        GameObject augmentation = Instantiate(augmentationObject);
                         augmentation.transform.parent = tb.gameObject.transform;
                         augmentation.transform.localPosition = new Vector3(0f, 0f, 0f);
                         augmentation.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);

@@ -45,8 +45,8 @@ public class JamMarkDataHolder
 		{
 			for (int y = 0; y < rawData.GetLength(1); y++)
 			{
-				minPixelValue = (byte)Math.Min(minPixelValue, rawData[(int)x, (int)y]);
-				maxPixelValue = (byte)Math.Max(maxPixelValue, rawData[(int)x, (int)y]);
+				minPixelValue = (byte)Math.Min(minPixelValue, rawData[x, y]);
+				maxPixelValue = (byte)Math.Max(maxPixelValue, rawData[x, y]);
 			}
 		} 
 	
@@ -233,8 +233,7 @@ public class JamMarkDataHolder
 	/// </summary>
 	public Vector2 convertRelativToRawCoord(Vector2 relativePoint)
 	{
-		Vector2 result = distortedRectOrigin + relativePoint.x*distortedRectXAxis + relativePoint.y*distortedRectYAxis;
-		return result;
+		return distortedRectOrigin + relativePoint.x*distortedRectXAxis + relativePoint.y*distortedRectYAxis;
 	}
 	
 	/// <summary>

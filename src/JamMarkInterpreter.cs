@@ -39,8 +39,6 @@ public class JamMarkInterpreter
 		// Reads the colour (white or coloured) of every element of the marker grid.
 		
 		JamMarkDataHolder.eColorType[,] equalizersColor = new JamMarkDataHolder.eColorType[kEqualizersColumnCount, kEqualizersRowCount];
-		// fakeMarksColor is filled nowhere; only equalizersColor is checked.
-		JamMarkDataHolder.eColorType[,] fakeMarksColor = new JamMarkDataHolder.eColorType[kEqualizersColumnCount, kFakeMarksRowCount];
 
 		bool colorMixingError = false;
 		int resPlaylistID = -1;
@@ -295,8 +293,7 @@ public class JamMarkInterpreter
 	private Vector2 getElementsSize()
 	{
 		// Relative size of one element of the marker grid.
-		Vector2 size = new Vector2(0.12481172f, 0.175f);
-		return size;
+		return new Vector2(0.12481172f, 0.175f);
 	}
 	
 	/// <summary>
@@ -308,9 +305,7 @@ public class JamMarkInterpreter
 		// Relative start position of an element, based on the element size plus the gap
 		// between neighbouring elements.
 		var elemSize = getElementsSize() + new Vector2(kElementsHorizontalRelativeGap, kElementsVerticalRelativeGap);
-		Vector2 res = new Vector2( elemSize.x*column, elemSize.y*row );
-		
-		return res;
+		return new Vector2( elemSize.x*column, elemSize.y*row );
 	}
 	
 	/// <summary>

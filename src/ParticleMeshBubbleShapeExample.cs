@@ -68,7 +68,7 @@ public class ParticleMeshBubbleShapeExample : ParticleMesh<ExampleBubbleShapePar
 		this.spawnCoords = new Vector2[outPointCount];
 		//Overwrite Order
 		for(int i1 = 0; i1 < outPointCount; ++i1) {
-			int q = Mathf.FloorToInt((float)i1 * (float)validPointCount / outPointCount);
+			int q = Mathf.FloorToInt((float)i1 * validPointCount / outPointCount);
 			this.spawnCoords[i1] = texturePoints[q];
 		}
 		int shuffleAmount = 4;
@@ -171,7 +171,7 @@ public class ParticleMeshBubbleShapeExample : ParticleMesh<ExampleBubbleShapePar
 			byte alpha = (byte)(Mathf.Clamp01(particles[i].opacity) * 255f);
 			if(alpha != particles[i].alpha) {
 				particles[i].alpha = alpha;
-				this.SetColors(i, new Color32((byte)255, (byte)255, (byte)255, alpha));
+				this.SetColors(i, new Color32(255, 255, 255, alpha));
 				if(alpha == 0) {
 					Free(i--);
 				}

@@ -76,7 +76,7 @@ public class ParticleMeshBubblesExample : ParticleMesh<ExampleBubbleParticle> {
 			byte alpha = (byte)(Mathf.Clamp01(particles[i].opacity) * 255f);
 			if(alpha != particles[i].alpha) {
 				particles[i].alpha = alpha;
-				this.SetColors(i, new Color32((byte)255, (byte)255, (byte)255, alpha));
+				this.SetColors(i, new Color32(255, 255, 255, alpha));
 				if(alpha == 0) {
 					Free(i--);
 				}

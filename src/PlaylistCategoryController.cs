@@ -150,7 +150,7 @@ public class PlaylistCategoryController : MonoBehaviour
         // is already upper case.
         for (int i = 0; i < categoriesList.Count; i++)
         {
-            for (int j = 0; j < (int)categoriesList[i].playlistTitleTextList.Count; j++)
+            for (int j = 0; j < categoriesList[i].playlistTitleTextList.Count; j++)
             {
                 categoriesList[i].playlistTitleTextList[j].text = categoriesList[i].playlistTitleTextList[j].text.ToUpper();
             }
@@ -338,7 +338,7 @@ public class PlaylistCategoryController : MonoBehaviour
             // The collapsed dropdown sits above its button, hidden by its own height. For example,
             // 4 rows of 100, dropdown height 600, button height 120 and counter 2 give 400 - 600 -
             // 360 + 5 = -555.
-            playlistParentTemp.anchoredPosition3D = new Vector3(0, playlistCounter * playListButtonHeightTemp - dropdownParentHeightTemp - (counter + 1) * categoryButtonHeightTemp + 5, 0); ;
+            playlistParentTemp.anchoredPosition3D = new Vector3(0, playlistCounter * playListButtonHeightTemp - dropdownParentHeightTemp - (counter + 1) * categoryButtonHeightTemp + 5, 0);
 
             ((RectTransform)(newCategoryObj.transform)).offsetMax = new Vector2(0, categoryButtonHeightTemp / 2);
             ((RectTransform)(newCategoryObj.transform)).offsetMin = new Vector2(0, -categoryButtonHeightTemp / 2);
@@ -567,7 +567,7 @@ public class PlaylistCategoryController : MonoBehaviour
         // Looks up the category whose dropdown name contains "All Smiles". It is grown by one row,
         // and its collapsed default is raised one row height so the extra default-playlists
         // element fits.
-        int sunsOutIndex = categoriesList.FindIndex(j => j == categoriesList.Find(i => i.dropdownParent.name.Contains("All Smiles")));
+        int sunsOutIndex = categoriesList.FindIndex(category => category.dropdownParent.name.Contains("All Smiles"));
         // With no such category there is no dropdown to grow, so nothing changes.
         if (sunsOutIndex < 0)
         {
@@ -790,7 +790,6 @@ public class PlaylistCategoryController : MonoBehaviour
         {
             prevCategory = activeCategory;
             activeCategory = index;
-            object[] parameters = new object[2];
 
             Vector3 tarPos;
             if (prevCategory != -1)
@@ -875,12 +874,8 @@ public class PlaylistCategoryController : MonoBehaviour
     /// </summary>
     IEnumerator MoveLowerCategoriesDown(int index)
     {
-        object[] parameters = new object[2];
         for (int i = index + 1; i < categoriesList.Count; i++)
         {
-            parameters[0] = categoriesList[i].parentButton;
-            parameters[1] = new Vector3(categoriesList[i].parentButton.anchoredPosition.x, categoriesList[i].parentButton.anchoredPosition.y, 0) + new Vector3(0, -playListButtonHeight * categoriesList[index].numberOfPlaylists - 100, 0);
-
             // Running tweens are cancelled first so a new move does not fight an old one.
             if (i != categoriesList.Count - 1)
             {
@@ -902,12 +897,8 @@ public class PlaylistCategoryController : MonoBehaviour
     /// </summary>
     IEnumerator MoveLowerCategoriesUp(int index)
     {
-        object[] parameters = new object[2];
         for (int i = index + 1; i < categoriesList.Count; i++)
         {
-            parameters[0] = categoriesList[i].parentButton;
-            parameters[1] = (categoriesList[i].parentButtonDefaultPosition);
-
             if (i != categoriesList.Count - 1)
             {
                 LeanTween.cancel(categoriesList[i].parentButton.gameObject);

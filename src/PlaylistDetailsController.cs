@@ -151,7 +151,7 @@ public class PlaylistDetailsController : MonoBehaviour
             int songsToAdd = spotifyPlaylist.trackList.Count - listOfSongs.Count;
             for (int i = 0; i < songsToAdd; i++)  // adjust songs length
             {
-                GameObject songObject = (GameObject)GameObject.Instantiate(songPrefab);
+                GameObject songObject = Instantiate(songPrefab);
                 songObject.transform.SetParent(songAdjustTransform.gameObject.transform); 
                 songObject.GetComponent<RectTransform>().offsetMax = new Vector2(0f, 0f);
                 // Fixes each row to 225 units tall below its anchor; songButtonHeight is expected

@@ -443,7 +443,7 @@ public class PlaylistsDataHolder : MonoBehaviour
 		{
 			// A category's language comes from the first row that created it; later rows in other
 			// languages are still added to it.
-			CategoryData categoryData = (CategoryData)categoryDictionary[name];
+			CategoryData categoryData = categoryDictionary[name];
 			if (categoryData.isEnglish == isEnglish)
 			{
 				ret.Add(name, categoryData);
@@ -499,8 +499,8 @@ public class PlaylistsDataHolder : MonoBehaviour
 
 				if (categoryDictionary.ContainsKey(categoryName))
 				{
-					CategoryData categoryData = (CategoryData)categoryDictionary[categoryName];
-					List<int>    playlists = (List<int>)categoryData.playlistIDs;
+					CategoryData categoryData = categoryDictionary[categoryName];
+					List<int>    playlists = categoryData.playlistIDs;
 					playlists.Add(playlist.playListID);
 				}
 				else

@@ -45,10 +45,9 @@ public class RotateBottle : MonoBehaviour
 
     void Awake()
     {
-        MenuController tempCont = (FindObjectOfType<MenuController>() as MenuController);
         // menuCont stays null when no MenuController exists in the scene. The skip coroutines use
         // it.
-        if (tempCont != null) menuCont = tempCont;
+        menuCont = FindObjectOfType<MenuController>();
     }
 
 	// Use this for initialization
@@ -155,14 +154,11 @@ public class RotateBottle : MonoBehaviour
 		leftMaterial.SetFloat("_PercentVisible",1);
 		// These values match the end state of FadeOutAlbumArt: left fully visible, right hidden.
 		rightMaterial.SetFloat("_PercentVisible",0);
-		
-		eBottleType type = CLVuforiaManager.Instance.getBottleType();
     }
 
     private IEnumerator FadeInAlbumArt()
     {
         StopCoroutine("FadeOutAlbumArt");
-        eBottleType bottleType = CLVuforiaManager.Instance.getBottleType();
 
         albumArtActive = true;
 
@@ -199,7 +195,6 @@ public class RotateBottle : MonoBehaviour
     private IEnumerator FadeOutAlbumArt()
     {
         StopCoroutine("FadeInAlbumArt");
-        eBottleType bottleType = CLVuforiaManager.Instance.getBottleType();
 
         albumArtActive = false;
 
@@ -240,8 +235,7 @@ public class RotateBottle : MonoBehaviour
         menuCont.scanSBCont.SetCurrentTrackText();
         menuCont.scanSBCont.StartCoroutine("BringInFullTracksButton");
 
-        var 
-        tracks = SpotifyManager.Instance.getCurrentPlaylist().trackList;
+        var tracks = SpotifyManager.Instance.getCurrentPlaylist().trackList;
 
         //Determine previous index
         int last = SpotifyManager.Instance.getCurrentPlaylistPosition() - 1;

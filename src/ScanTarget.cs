@@ -37,7 +37,7 @@ public class ScanTarget : MonoBehaviour
 			scanEvent = new ScanEvent();
 		}
 
-		parentOriginalPos = transform.parent.transform.position;
+		parentOriginalPos = transform.parent.position;
 	}
 
 	void Update()
@@ -59,9 +59,9 @@ public class ScanTarget : MonoBehaviour
 		{
 			// When capture stops, the parent goes back to where it started unless the SingleBottle
 			// menu is showing.
-			if ((menuCont.GetCurrentState() != MenuController.MenuStates.SingleBottle) && transform.parent.transform.position != parentOriginalPos)
+			if ((menuCont.GetCurrentState() != MenuController.MenuStates.SingleBottle) && transform.parent.position != parentOriginalPos)
 			{
-				transform.parent.transform.position = parentOriginalPos;
+				transform.parent.position = parentOriginalPos;
 				facingCamera = false;
 			}
 		}

@@ -80,14 +80,14 @@ public class SpecialButtonClickAnimGO : MonoBehaviour {
     {
         // targetSize is recorded but the tweens here always scale relative to originalSize.
         targetSize = item.transform.localScale;
-        LeanTween.cancel(item.gameObject);
+        LeanTween.cancel(item);
         LeanTween.scale(item, new Vector3(originalSize.x * shrinkFactor, originalSize.y * shrinkFactor, originalSize.z * shrinkFactor), 0.1f).setEase(LeanTweenType.easeOutExpo);
         isDown = true;
     }
 
     public void OnPointerUp()
     {
-        LeanTween.cancel(item.gameObject);
+        LeanTween.cancel(item);
         LeanTween.scale(item, new Vector3(originalSize.x * growFactor, originalSize.y * growFactor, originalSize.z * growFactor), 0.1f).setEase(LeanTweenType.easeOutBounce).setOnComplete(delegate () {
 			LeanTween.scale(item, originalSize, 0.1f).setEase(LeanTweenType.easeInBounce);
             // Cleared again after the bounce in case OnPointerUp was invoked directly rather than

@@ -91,10 +91,10 @@ public class SpotifyManager : MonoBehaviour
 	{
 		// Every known ID gets an entry before mapBuilt is set; until then activatePlaylist reports
 		// failure instead of building a playlist.
-		playlistMap = new Dictionary<int, global::PlaylistMap>();
+		playlistMap = new Dictionary<int, PlaylistMap>();
 		List<int> allPlaylistsIDs = PlaylistsDataHolder.instance.getAllPlaylistIDs();
 		foreach (int playlistID in allPlaylistsIDs) {
-			playlistMap.Add(playlistID, new global::PlaylistMap());
+			playlistMap.Add(playlistID, new PlaylistMap());
 		}
 		
 		mapBuilt = true;
@@ -409,7 +409,6 @@ public class SpotifyManager : MonoBehaviour
 			getCurrentPlaylist().stopTrack ();
 			getCurrentPlaylist().skipForward();
 			lockControls = true;
-		} else {
 		}
 	}
 
@@ -418,7 +417,6 @@ public class SpotifyManager : MonoBehaviour
 			getCurrentPlaylist().stopTrack ();
 			getCurrentPlaylist().skipBackward();
 			lockControls = true;
-		} else {
 		}
 	}
 
