@@ -67,19 +67,19 @@ public class AugmentedRealityRotationHandler : MonoBehaviour
 	}
 
 	void updateAlbumArtsTextures(){
-		List<SpotifyTrack> list = SpotifyManager.Instance.getCurrentPlaylist().trackList;
+		List<SpotifyTrack> tracks = SpotifyManager.Instance.getCurrentPlaylist().trackList;
 
 		int currTrackNumber = SpotifyManager.Instance.getCurrentPlaylistPosition();
 
-		int pngIndexN = currTrackNumber-1;
-		if(pngIndexN<0) pngIndexN = list.Count-1;
+		int previousIndex = currTrackNumber-1;
+		if(previousIndex<0) previousIndex = tracks.Count-1;
 
-		int pngIndexNM = currTrackNumber+1;
-		if(pngIndexNM>=list.Count) pngIndexNM = 0;
+		int nextIndex = currTrackNumber+1;
+		if(nextIndex>=tracks.Count) nextIndex = 0;
 
 
-		brandAugmentationObject.FindChild ("AlbumArtPanelLeft").GetComponent<MeshRenderer>().material.mainTexture = list[pngIndexN].albumArt;
-		brandAugmentationObject.FindChild ("AlbumArtPanelRight").GetComponent<MeshRenderer>().material.mainTexture = list[pngIndexNM].albumArt;
+		brandAugmentationObject.FindChild ("AlbumArtPanelLeft").GetComponent<MeshRenderer>().material.mainTexture = tracks[previousIndex].albumArt;
+		brandAugmentationObject.FindChild ("AlbumArtPanelRight").GetComponent<MeshRenderer>().material.mainTexture = tracks[nextIndex].albumArt;
 	}
 
 }

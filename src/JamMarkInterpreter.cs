@@ -173,7 +173,7 @@ public class JamMarkInterpreter
 				}
 			};
 			
-			bool DesiredEqualsColorData = true;
+			bool desiredEqualsColorData = true;
 		
 			// Compare the read data with the reference pattern.
 			for (int row = 0; row < kEqualizersRowCount; row++)
@@ -182,19 +182,19 @@ public class JamMarkInterpreter
 				{
 					if( colorData[column, row] != desiredColors[column, row] )
 					{
-						DesiredEqualsColorData = false;
+						desiredEqualsColorData = false;
 						break;
 					}
 				} 
 				
-				if( !DesiredEqualsColorData ) 
+				if( !desiredEqualsColorData ) 
 				{
 					break;
 				}
 			}
 
 			// If the data is the reference pattern, it is accepted.
-			if (DesiredEqualsColorData)
+			if (desiredEqualsColorData)
 			{
 				return res;
 			}
@@ -248,13 +248,13 @@ public class JamMarkInterpreter
 		for (int colIndex = 0; colIndex < kEqualizersColumnCount; colIndex++)
 		{
 			// And vertically through each row
-			int alphabetCount = 0;
+			int whiteCount = 0;
 			for (int row = 1; row < kEqualizersRowCount; row++)
 			{
 				// Count until we don't see a white.
 				if( colorData[colIndex, row] == JamMarkDataHolder.eColorType.White )
 				{
-					alphabetCount++;
+					whiteCount++;
 				}
 				else
 				{
@@ -263,7 +263,7 @@ public class JamMarkInterpreter
 			}
 
 			// We then count how many whites we have from 0 to 4 and add them to the list.
-			res.Add(alphabetCount);
+			res.Add(whiteCount);
 		}
 		
 		return res;

@@ -124,9 +124,9 @@ public class MenuController:MonoBehaviour
     {
         bool needsInstall = false;
         string spotifyAppName = "com.spotify.music";
-        AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaObject packageManager = ca.Call<AndroidJavaObject>("getPackageManager");
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
         AndroidJavaObject launchIntent = null;
 
         // A thrown call and a null intent are both treated as not installed.
@@ -154,8 +154,8 @@ public class MenuController:MonoBehaviour
         }
 
         // Each Java proxy holds a JNI reference, so all of them are disposed after use.
-        up.Dispose();
-        ca.Dispose();
+        unityPlayer.Dispose();
+        currentActivity.Dispose();
         packageManager.Dispose();
         if (launchIntent != null)
         {
@@ -264,13 +264,13 @@ public class MenuController:MonoBehaviour
         
             screenTotalTime += System.DateTime.Now.Ticks - screenStartTime;
 
-            Firebase.Analytics.Parameter[] FirebaseAnalytics = {
+            Firebase.Analytics.Parameter[] screenParameters = {
             new Firebase.Analytics.Parameter("Screen_Name",previousScreen),
             new Firebase.Analytics.Parameter(Firebase.Analytics.FirebaseAnalytics.ParameterValue,
              (long) TimeSpan.FromTicks(screenTotalTime).TotalSeconds)
             };
 
-            Firebase.Analytics.FirebaseAnalytics.LogEvent("Current_Screen",FirebaseAnalytics);
+            Firebase.Analytics.FirebaseAnalytics.LogEvent("Current_Screen",screenParameters);
 
             screenStartTime = System.DateTime.Now.Ticks;
             screenTotalTime = 0;

@@ -271,18 +271,18 @@ public class PlaylistCategoryController : MonoBehaviour
         // The recently unlocked group is always added first, even when empty. So categoriesList[0]
         // is that group, and addRecentlyUnlocked relies on this.
         categoryArray.Add(new KeyValuePair<string, PlaylistsDataHolder.CategoryData>(recentlyUnlockedName, recentlyUnlocked));
-        String[] englishCategoryOrder;
+        String[] categoryOrder;
         if (isEnglish)
         {
-            englishCategoryOrder = new String[] { "Sun's Out", "Head Over Heels", "Dance Party", "Wild and Free", "Obey Your Thirst", "Playing For Keeps", "Squad Up", "On an Adventure", "Working It Out", "Fully Charged", "O Canada!" };
+            categoryOrder = new String[] { "Sun's Out", "Head Over Heels", "Dance Party", "Wild and Free", "Obey Your Thirst", "Playing For Keeps", "Squad Up", "On an Adventure", "Working It Out", "Fully Charged", "O Canada!" };
         }
         else
         {
-            englishCategoryOrder = new String[] { "Sous le soleil", "Coup de foudre", "Party de danse", "Se lâcher lousse", "Obéis à ta soif", "Vacances", "Ma brigade", "À l'aventure", "En mode relaxation", "Chargé à bloc", "Vive le Québec!" };
+            categoryOrder = new String[] { "Sous le soleil", "Coup de foudre", "Party de danse", "Se lâcher lousse", "Obéis à ta soif", "Vacances", "Ma brigade", "À l'aventure", "En mode relaxation", "Chargé à bloc", "Vive le Québec!" };
         }
         // This array fixes the display order. Names missing from the dictionary are skipped, and
         // dictionary categories not listed here are never shown.
-        foreach (String category in englishCategoryOrder)
+        foreach (String category in categoryOrder)
         {
             PlaylistsDataHolder.CategoryData playlists;
             if (categories.TryGetValue(category, out playlists))
@@ -567,23 +567,23 @@ public class PlaylistCategoryController : MonoBehaviour
         // Looks up the category whose dropdown name contains "All Smiles". It is grown by one row,
         // and its collapsed default is raised one row height so the extra default-playlists
         // element fits.
-        int sunsOutIndex = categoriesList.FindIndex(category => category.dropdownParent.name.Contains("All Smiles"));
+        int allSmilesIndex = categoriesList.FindIndex(category => category.dropdownParent.name.Contains("All Smiles"));
         // With no such category there is no dropdown to grow, so nothing changes.
-        if (sunsOutIndex < 0)
+        if (allSmilesIndex < 0)
         {
             return;
         }
 
         if (CLVuforiaManager.Instance.frenchEnabled || CLVuforiaManager.Instance.overrideScanLanguage == Language.French)
         {
-            categoriesList[sunsOutIndex].numberOfPlaylists++;
-            categoriesList[sunsOutIndex].dropdownParentDefaultPos.y += playListButtonHeight;
+            categoriesList[allSmilesIndex].numberOfPlaylists++;
+            categoriesList[allSmilesIndex].dropdownParentDefaultPos.y += playListButtonHeight;
             defaultFrenchPlaylistsElement.SetActive(true);
         }
         else
         {
-            categoriesList[sunsOutIndex].numberOfPlaylists++;
-            categoriesList[sunsOutIndex].dropdownParentDefaultPos.y += playListButtonHeight;
+            categoriesList[allSmilesIndex].numberOfPlaylists++;
+            categoriesList[allSmilesIndex].dropdownParentDefaultPos.y += playListButtonHeight;
             defaultEnglishPlaylistsElement.SetActive(true);
         }
     }

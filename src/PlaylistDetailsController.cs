@@ -52,7 +52,7 @@ public class PlaylistDetailsController : MonoBehaviour
     /// Starts red and is replaced by green for sprite bottles once the playlist is known; highlight
     /// text colour reads it at call time.
     /// </summary>
-    Color32 themeColor = new Color32(228, 30, 43, 255);//228,30,43
+    Color32 themeColor = new Color32(228, 30, 43, 255);
 
     void Start()
     {
@@ -170,10 +170,10 @@ public class PlaylistDetailsController : MonoBehaviour
         // scroll limit in HighlightTrack.
         songAdjustTransform.sizeDelta = new Vector2(songAdjustTransform.sizeDelta.x, spotifyPlaylist.trackList.Count * songButtonHeight);
         UpdateSongListInfo();
-        int bottleId = spotifyPlaylist.getPlayListID();
-        PlaylistsDataHolder.PlaylistData data = PlaylistsDataHolder.instance.getPlaylistData(bottleId);
+        int equalizerID = spotifyPlaylist.getPlayListID();
+        PlaylistsDataHolder.PlaylistData data = PlaylistsDataHolder.instance.getPlaylistData(equalizerID);
 
-        if (data.bottleType(bottleId) == PlaylistsDataHolder.eBottleType.sprite)
+        if (data.bottleType(equalizerID) == PlaylistsDataHolder.eBottleType.sprite)
             themeColor = new Color32(23, 160, 83, 255);
         else
             themeColor = new Color32(228, 30, 43, 255);
@@ -230,31 +230,31 @@ public class PlaylistDetailsController : MonoBehaviour
         // even if nothing was highlighted.
         Transform pPlayIcon = listOfSongs[previousIndex].GetChild(0);
         Transform pSongParent = listOfSongs[previousIndex].GetChild(1);
-        Transform pArtistSongNameParent = pSongParent.GetChild(0);
+        Transform pSongNameText = pSongParent.GetChild(0);
         // The title (child 0) is recoloured and scrolled, the artist (child 1) recoloured.
-        Transform pSongNameParent = pSongParent.GetChild(1);
+        Transform pArtistNameText = pSongParent.GetChild(1);
         LeanTween.cancel(pPlayIcon.gameObject);
         LeanTween.cancel(pSongParent.gameObject);
-        LeanTween.cancel(pArtistSongNameParent.gameObject);
+        LeanTween.cancel(pSongNameText.gameObject);
         pPlayIcon.GetComponent<Image>().color = Color.white;
         pPlayIcon.transform.gameObject.SetActive(false);
         LeanTween.move(pSongParent.GetComponent<RectTransform>(), new Vector2(-49f, -2f), 0.25f).setEase(LeanTweenType.easeOutQuart);
-        pArtistSongNameParent.GetComponent<Text>().color = Color.black;
-        pSongNameParent.GetComponent<Text>().color = Color.black;
+        pSongNameText.GetComponent<Text>().color = Color.black;
+        pArtistNameText.GetComponent<Text>().color = Color.black;
         // Snaps any scrolled title back to its start so the next highlight begins unscrolled.
-        pArtistSongNameParent.GetComponent<RectTransform>().localPosition = new Vector2(0f, pArtistSongNameParent.GetComponent<RectTransform>().localPosition.y);
+        pSongNameText.GetComponent<RectTransform>().localPosition = new Vector2(0f, pSongNameText.GetComponent<RectTransform>().localPosition.y);
 
         Transform currentPlayIcon = listOfSongs[index].GetChild(0);
         Transform currentSongParent = listOfSongs[index].GetChild(1);
-        Transform currentArtistSongNameParent = currentSongParent.GetChild(0);
-        Transform currentSongNameParent = currentSongParent.GetChild(1);
+        Transform currentSongNameText = currentSongParent.GetChild(0);
+        Transform currentArtistNameText = currentSongParent.GetChild(1);
         LeanTween.cancel(currentPlayIcon.gameObject);
         LeanTween.cancel(currentSongParent.gameObject);
         LeanTween.cancel(playIcon.gameObject);
         currentPlayIcon.transform.gameObject.SetActive(true);
         LeanTween.move(currentSongParent.GetComponent<RectTransform>(), new Vector2(50f, 0f), 0.25f).setEase(LeanTweenType.easeOutQuart);
-        currentArtistSongNameParent.GetComponent<Text>().color = themeColor;
-        currentSongNameParent.GetComponent<Text>().color = themeColor;
+        currentSongNameText.GetComponent<Text>().color = themeColor;
+        currentArtistNameText.GetComponent<Text>().color = themeColor;
         // Half a row up plus 10 vertically centres the icon on the row; it then slides from -450
         // to -400 while fading in.
         playIcon.anchoredPosition = new Vector2(-450f, listOfSongs[index].anchoredPosition.y - songButtonHeight / 2 + 10);
@@ -264,10 +264,10 @@ public class PlaylistDetailsController : MonoBehaviour
         LeanTween.alpha(playIcon, 1f, 0.25f).setEase(LeanTweenType.easeOutQuart);
         // Long titles that do not fit with the 50 unit offset scroll; diff is negative, so they
         // move left by the overflow plus a further 850.
-        if (currentArtistSongNameParent.GetComponent<Text>().preferredWidth + 50 > currentSongParent.GetComponent<RectTransform>().sizeDelta.x)
+        if (currentSongNameText.GetComponent<Text>().preferredWidth + 50 > currentSongParent.GetComponent<RectTransform>().sizeDelta.x)
         {
-            float diff = (currentSongParent.GetComponent<RectTransform>().sizeDelta.x - (currentArtistSongNameParent.GetComponent<Text>().preferredWidth + 50)) - 850f;
-            RectTransform rectTrans = currentArtistSongNameParent.GetComponent<RectTransform>();
+            float diff = (currentSongParent.GetComponent<RectTransform>().sizeDelta.x - (currentSongNameText.GetComponent<Text>().preferredWidth + 50)) - 850f;
+            RectTransform rectTrans = currentSongNameText.GetComponent<RectTransform>();
             scrollText(rectTrans, diff);
         }
         // Stored so the next call can clear this row.
@@ -366,9 +366,9 @@ public class PlaylistDetailsController : MonoBehaviour
 
     public void SetTrackDetails()
     {
-        int _bottleId = spotifyPlaylist.getPlayListID();
+        int equalizerID = spotifyPlaylist.getPlayListID();
 
-        if (PlaylistsDataHolder.instance.getPlaylistData(_bottleId).bottleType(_bottleId) == PlaylistsDataHolder.eBottleType.sprite)
+        if (PlaylistsDataHolder.instance.getPlaylistData(equalizerID).bottleType(equalizerID) == PlaylistsDataHolder.eBottleType.sprite)
             themeColor = new Color32(23, 160, 83, 255);
         else
             themeColor = new Color32(228, 30, 43, 255);
@@ -377,22 +377,21 @@ public class PlaylistDetailsController : MonoBehaviour
         topViewBG.gameObject.GetComponent<CanvasRenderer>().SetColor(themeColor);
         playIcon.gameObject.GetComponent<CanvasRenderer>().SetColor(themeColor);
 
-        // The names swap colour words, so sprite bottles load the files named "green" and others
-        // "red".
-        string greenBottleEN = "listenon_english_red";
-        string redBottleEN = "listenon_english_green";
-        string greenBottleFR = "listenon_french_red";
-        string redBottleFR = "listenon_french_green";
+        // Sprite bottles are green, the others red.
+        string greenBottleEN = "listenon_english_green";
+        string redBottleEN = "listenon_english_red";
+        string greenBottleFR = "listenon_french_green";
+        string redBottleFR = "listenon_french_red";
 
         if (PlaylistsDataHolder.instance.getPlaylistData(spotifyPlaylist.getPlayListID()).bottleType(spotifyPlaylist.getPlayListID()) == PlaylistsDataHolder.eBottleType.sprite)
         {
-            fullTracksEN.sprite = Resources.Load<Sprite>(redBottleEN);
-            fullTracksFR.sprite = Resources.Load<Sprite>(redBottleFR);
+            fullTracksEN.sprite = Resources.Load<Sprite>(greenBottleEN);
+            fullTracksFR.sprite = Resources.Load<Sprite>(greenBottleFR);
         }
         else
         {
-            fullTracksEN.sprite = Resources.Load<Sprite>(greenBottleEN);
-            fullTracksFR.sprite = Resources.Load<Sprite>(greenBottleFR);
+            fullTracksEN.sprite = Resources.Load<Sprite>(redBottleEN);
+            fullTracksFR.sprite = Resources.Load<Sprite>(redBottleFR);
         }
 
 

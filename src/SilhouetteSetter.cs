@@ -15,7 +15,7 @@ public class SilhouetteSetter : MonoBehaviour {
         parentRect = GetComponent<RectTransform>();
     }
 
-    public void SetSilhouette(int __id)
+    public void SetSilhouette(int id)
     {
         /// hides everything first before setting it
         foreach (RectTransform item in silhouettes)
@@ -26,9 +26,9 @@ public class SilhouetteSetter : MonoBehaviour {
 
         // An out-of-range id leaves everything hidden and keeps the previous current, which is now
         // inactive.
-        if (__id < silhouettes.Length)
+        if (id < silhouettes.Length)
         {
-            current = silhouettes[__id];
+            current = silhouettes[id];
             LeanTween.cancel(current.gameObject);
             LeanTween.cancel(parentRect.gameObject);
             LeanTween.alpha(current, 0f, 0f);

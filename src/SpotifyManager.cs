@@ -185,25 +185,25 @@ public class SpotifyManager : MonoBehaviour
 		updatePlaylistTimeOn (true);
 		
 		if (mapBuilt) {
-			GameObject Playlist = new GameObject();
-			Playlist.name = "SpotifyPlaylist";
-			Playlist.AddComponent<SpotifyPlaylist>();
-			Playlist.transform.parent = this.gameObject.transform;
+			GameObject playlistObject = new GameObject();
+			playlistObject.name = "SpotifyPlaylist";
+			playlistObject.AddComponent<SpotifyPlaylist>();
+			playlistObject.transform.parent = this.gameObject.transform;
 			PlaylistsDataHolder.PlaylistData playListData = PlaylistsDataHolder.instance.getPlaylistData(playlistID);
 			// A negative ID from the data holder means the ID is not usable; nothing is stored,
 			// the new GameObject is destroyed and the failure is reported.
 			if( playListData.playListID >= 0)
 			{
-				yield return StartCoroutine(Playlist.GetComponent<SpotifyPlaylist>().activatePlaylistAsync(playlistID));
+				yield return StartCoroutine(playlistObject.GetComponent<SpotifyPlaylist>().activatePlaylistAsync(playlistID));
 				// The map entry and current ID are set only after parsing finishes, so
 				// getCurrentPlaylist returns null while tracks are loading.
-				playlistMap[playlistID].playlistObject = Playlist.GetComponent<SpotifyPlaylist>();
+				playlistMap[playlistID].playlistObject = playlistObject.GetComponent<SpotifyPlaylist>();
 				currentPlaylistID = playlistID;
 				playlistActive = true;
 			}
 			else
 			{
-				Destroy(Playlist);
+				Destroy(playlistObject);
 				activatePlaylistCB(null,false);
 			}
 		}

@@ -104,13 +104,13 @@ public class SpotifyPlaylist : MonoBehaviour
 
 		trackList = new List<SpotifyTrack>();
 		for (int x = 0;x<trackIDs.Count;x++) {
-			GameObject Track = new GameObject();
-			Track.name = "SpotifyTrack";
-			Track.AddComponent<SpotifyTrack>();
-			Track.transform.parent = this.gameObject.transform;
-			SpotifyTrack track = Track.GetComponent<SpotifyTrack>();
+			GameObject trackObject = new GameObject();
+			trackObject.name = "SpotifyTrack";
+			trackObject.AddComponent<SpotifyTrack>();
+			trackObject.transform.parent = this.gameObject.transform;
+			SpotifyTrack track = trackObject.GetComponent<SpotifyTrack>();
 			StartCoroutine(track.activateTrack(trackIDs[x]));
-			addTrack(Track.GetComponent<SpotifyTrack>());
+			addTrack(track);
 		}
 	}
 
