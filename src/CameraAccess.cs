@@ -261,12 +261,12 @@ public class CameraAccess : MonoBehaviour
             // These two types skip scanning entirely and post a fixed detection value.
             if (bottleType == PlaylistsDataHolder.eBottleType.cherryCoke)
             {
-                CLVuforiaManager.instance.postPlayListDetection(444444);
+                CLVuforiaManager.instance.postPlayListDetection(ScanAndSingleBottleController.cherryEqualizerID);
                 return;
             }
             if (bottleType == PlaylistsDataHolder.eBottleType.vanillaCoke)
             {
-                CLVuforiaManager.instance.postPlayListDetection(555555);
+                CLVuforiaManager.instance.postPlayListDetection(ScanAndSingleBottleController.vanillaEqualizerID);
                 return;
             }
             

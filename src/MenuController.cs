@@ -333,8 +333,7 @@ public class MenuController:MonoBehaviour
     {
         MediaMathController mediaMath = MediaMathController.getInstance();
         mediaMath.sendMediaMathRequest(mediaMath.createMediaMathRequest("<MEDIAMATH_SCAN_EVENT_ID>") + "v2="+ screenName);
-        // 3 is MenuStates.TargetScreen.
-        ChangeStateAnimatedWipe(3);
+        ChangeStateAnimatedWipe((int)MenuStates.TargetScreen);
     }
 
     /// <summary>
@@ -398,16 +397,13 @@ public class MenuController:MonoBehaviour
         StartCoroutine("TransitionDetailsVertical", active);
     }
 
-    /// <summary>
-    /// Index 2 is PlaylistDetails and index 6 is SingleBottle in menuScreens.
-    /// </summary>
     private IEnumerator TransitionDetailsVertical(bool active)
     {
         if (active)
         {
-            RectTransform target = menuScreens[2].GetComponent<RectTransform>();
+            RectTransform target = menuScreens[(int)MenuStates.PlaylistDetails].GetComponent<RectTransform>();
             target.localPosition = new Vector3(0, transitionOutPosY);
-            menuScreens[2].SetActive(true);
+            menuScreens[(int)MenuStates.PlaylistDetails].SetActive(true);
             menuScreens[(int)currentState].SetActive(false);
 
             // The song layout must be built before the slide-up starts, so the screen arrives
@@ -443,8 +439,8 @@ public class MenuController:MonoBehaviour
                 LeanTween.move(menuScreens[(int)currentState].GetComponent<RectTransform>(),
                     new Vector3(0, transitionOutPosY), 0.45f).setEase(LeanTweenType.easeInOutExpo).setOnComplete(() =>
                     {
-                        menuScreens[2].SetActive(false);
-                        menuScreens[6].SetActive(true);
+                        menuScreens[(int)MenuStates.PlaylistDetails].SetActive(false);
+                        menuScreens[(int)MenuStates.SingleBottle].SetActive(true);
                     });
             }
             else
@@ -641,7 +637,7 @@ public class MenuController:MonoBehaviour
 
             scanSBCont.Animate();
 
-            MediaPlayerCtrl[] videoList = menuScreens[5].GetComponentsInChildren<MediaPlayerCtrl>();
+            MediaPlayerCtrl[] videoList = menuScreens[(int)MenuStates.WatchThis].GetComponentsInChildren<MediaPlayerCtrl>();
 
             foreach (MediaPlayerCtrl video in videoList)
             {

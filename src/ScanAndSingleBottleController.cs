@@ -23,8 +23,8 @@ public class ScanAndSingleBottleController : MonoBehaviour
     public string frenchCherryTitle;
     public string frenchVanillaTitle;
 
-    private const int cherryEqualizerID = 444444;
-    private const int vanillaEqualizerID = 555555;
+    public const int cherryEqualizerID = 444444;
+    public const int vanillaEqualizerID = 555555;
     private Vector3[] scanElementPositions;
     private Vector3 fullTracksButtonPosition;
 
