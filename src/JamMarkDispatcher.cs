@@ -7,9 +7,9 @@ using System;
 // process. It then calls other classes with the components to move onto the next part of
 // the task.
 //
-// --- JamMark_Dispatcher
-//		- JamMark_AxesExtractor - gets edges and row values of table
-//		- JamMark_Interpreter	- gets marker values from amount of pixels in 'True' positions and returns playlist
+// --- JamMarkDispatcher
+//		- JamMarkAxesExtractor - gets edges and row values of table
+//		- JamMarkInterpreter	- gets marker values from amount of pixels in 'True' positions and returns playlist
 
 
 public class JamMarkDispatcher

@@ -773,8 +773,8 @@ public class MenuController:MonoBehaviour
     }
 
     /// <summary>
-    /// A move from TargetScreen to SingleBottle calls both leavingTargetScreen and
-    /// prepareForTargetScreen does not apply; each check is independent.
+    /// Each check is independent: a move from TargetScreen to SingleBottle calls only
+    /// leavingTargetScreen.
     /// </summary>
     private static void updateVuforia(MenuStates previousState, MenuStates newState)
     {

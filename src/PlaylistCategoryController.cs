@@ -636,7 +636,6 @@ public class PlaylistCategoryController : MonoBehaviour
         // A normalized position of (0, 1) is the top of the scroll view. The view scrolled is the
         // one for the active language.
         scrollRectTemp.normalizedPosition = new Vector2(0, 1);
-        //scroll position = (0,1)
     }
 
     public void SetUnlockedPlaylists()
