@@ -339,7 +339,7 @@ public class PlaylistDetailsController : MonoBehaviour
     public void SetCurrentTrackAlbumArt()
     {
         Texture2D artistTrackAlbumArt = SpotifyManager.Instance.getCurrentTrackAlbumArt();
-        // Art not loaded yet leaves the old sprite, as in WaitToSetSetCurrentTrackAlbumArt.
+        // Art not loaded yet leaves the old sprite.
         if (artistTrackAlbumArt != null)
         {
             Sprite artistTrackAlbumArtSprite = Sprite.Create(artistTrackAlbumArt, new Rect(0f, 0f, artistTrackAlbumArt.width, artistTrackAlbumArt.height), new Vector2(.5f, .5f));
@@ -415,12 +415,7 @@ public class PlaylistDetailsController : MonoBehaviour
         {
             yield return null;
         }
-        Texture2D trackAlbumArt = SpotifyManager.Instance.getCurrentTrackAlbumArt();   // albumarts might not be ready yet
-        if (trackAlbumArt != null)
-        {
-            Sprite trackAlbumArtSprite = Sprite.Create(trackAlbumArt, new Rect(0f, 0f, trackAlbumArt.width, trackAlbumArt.height), new Vector2(.5f, .5f));
-            artistAlbumArt.sprite = trackAlbumArtSprite;
-        }
+        SetCurrentTrackAlbumArt();
     }
 
     public void OpenSpotifyLink(string callingPage)
